@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using SupportCollector.DataHelper;
+using Microsoft.Win32;
+using System.IO;
+using SupportCollector.DataHelper.TypeHelper;
+
+
+namespace SupportCollector.Collectors
+{
+    /// <summary>
+    /// Expands the requested keys into all their subkeys, reads their values as plain strings and
+    /// writes them into one .reg.txt file per program.
+    /// </summary>
+    class RegistryCollectorHelper
+    {
+        DataToCollect m_data;
+        CollectedData m_collectedData = new CollectedData
+        {
+            files = new List<CollectableFile>(),
+            registry = new List<IReg>(),
+            registryFile = "",
+            program = ""
+        };
+
+        public RegistryCollectorHelper(DataToCollect data)
+        {
+            m_data = data;
+        }
+
+        public void CollectRegistry()
+        {
+            AddRegistrySubKeys();
+            CollectRegistryValues();
+            WriteRegistryFile();
+        }
+
+        private void WriteRegistryFile()
+        {
+            RegFileCreator creator = new RegFileCreator();
+            creator.CreateFile(m_data.outputDirectory, m_data.program, m_collectedData.registry);
+
+            // Must match the name RegFileCreator uses when given the same directory and program.
+            m_collectedData.registryFile = Path.Combine(m_data.outputDirectory, String.Format("Reg_{0}.reg.txt", m_data.program));
+        }
+
+        private void AddRegistrySubKeys()
+        {
+            // Iterates a copy because AddSubKeysRecursivly appends to m_data.registry during the
+            // loop.
+            List<IReg> subKeys = new List<IReg>(m_data.registry);
+            foreach (IReg key in subKeys)
+            {
+                string registryPath = Path.Combine(key.m_path, key.m_name);
+                RegistryKey baseKey = null;
+
+                try
+                {
+                    baseKey = key.m_baseHive.OpenSubKey(registryPath);
+                }
+                catch (Exception e)
+                {
+                    Logger.WriteError(String.Format("{0}: Could not open Registry Key {1} ({2})", this.ToString(), registryPath, e.Message));                   
+                    // Returns rather than continues, so one unopenable key skips every key after
+                    // it.
+                    return;
+                }
+
+                if (baseKey == null)
+                {
+                    Logger.WriteInfo(String.Format("{0}: Could not open Registry Key {1}", this.ToString(), registryPath));
+                    return;
+                }
+
+                AddSubKeysRecursivly(key.m_baseHive, baseKey);
+            }
+        }
+
+        private void AddSubKeysRecursivly(RegistryKey baseHive, RegistryKey key)
+        {
+            foreach (string subKeyName in key.GetSubKeyNames())
+            {
+                RegKey subKey = new RegKey(subKeyName, Path.Combine(key.Name, subKeyName));
+                subKey.m_baseHive = baseHive;
+                // Added keys are values only in the next pass; each expanded key adds its whole
+                // subtree to m_data.registry.
+                m_data.registry.Add(subKey);
+                RegistryKey regSubKey = key.OpenSubKey(subKeyName);
+                AddSubKeysRecursivly(baseHive, regSubKey);
+            }
+        }
+
+        private void CollectRegistryValues()
+        {
+            foreach (IReg key in m_data.registry)
+            {
+                string registryPath = Path.Combine(key.m_path, key.m_name);
+                // Throws if a key listed earlier has since been removed, since baseKey is not
+                // checked for null.
+                RegistryKey baseKey = key.m_baseHive.OpenSubKey(registryPath);
+                foreach (string valueName in baseKey.GetValueNames())
+                {
+                    // Values are stored with ToString, so binary and multi-string values appear as
+                    // their type names rather than contents, and no blacklist is applied here.
+                    RegValue value = new RegValue(valueName, baseKey.GetValue(valueName).ToString(), ConvertRegistryKind(baseKey.GetValueKind(valueName)));
+                    m_collectedData.registry.Add(value);
+                }
+            }
+        }
+
+        private RegKeyType ConvertRegistryKind(RegistryValueKind registryValueKind)
+        {
+            switch (registryValueKind)
+            {
+                case RegistryValueKind.Binary:
+                    return RegKeyType.REG_BINARY;
+                case RegistryValueKind.DWord:
+                    return RegKeyType.REG_DWORD;
+                case RegistryValueKind.MultiString:
+                    return RegKeyType.REG_MULTI_SZ;
+                case RegistryValueKind.String:
+                    return RegKeyType.REG_SZ;
+                default:
+                    return RegKeyType.UNDEFINED;
+            }
+        }
+
+        public CollectedData GetCollectedData()
+        {
+            return m_collectedData;
+        }
+
+    }
+}
