@@ -6,7 +6,6 @@ using SupportCollector.Language;
 using System.Reflection;
 using System.IO;
 using SupportCollector.Collectors;
-using SupportCollector.LogCollector.Info;
 using System.IO.Compression;
 using System.Threading;
 

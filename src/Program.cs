@@ -62,9 +62,8 @@ namespace SupportCollector
                         case ("--FENNETOOEM"):
                             // Checks the length of the first argument, not of the key being
                             // handled, so this only holds when the OEM switch comes first.
-                            // "--FENNETOOEM" alone is 12 characters, so 15 needs another three, as
-                            // in "--fenneToOEM=xx".
-                            if (args[0].Length == 15)
+                            // "--FENNETOOEM" is 12 characters long.
+                            if (args[0].Length == 12)
                             {
                                 additionalTvVersionName = entry.Value;
                                 Console.WriteLine("Checking for Additional TV-OEM Version named: " + additionalTvVersionName);

@@ -1,0 +1,12 @@
+namespace SupportCollector
+{
+    /// <summary>
+    /// The level written in front of each log entry.
+    /// </summary>
+    enum LogLevel
+    {
+        Info,
+        Warn,
+        Error
+    }
+}
