@@ -90,7 +90,11 @@ namespace SupportCollector
         private static void ExtractEmbeddedResource()
         {
             System.Drawing.Bitmap bitmap = Properties.Resources.SupCol_HTML;
-            bitmap.Save(Path.Combine(Controller.m_tempPath, "SupportCollector_Logo.png"));
+            // Saved through a stream, so the path is opened by the framework rather than by GDI+.
+            using (FileStream logo = File.Create(Path.Combine(Controller.m_tempPath, "SupportCollector_Logo.png")))
+            {
+                bitmap.Save(logo, System.Drawing.Imaging.ImageFormat.Png);
+            }
         }
     }
 

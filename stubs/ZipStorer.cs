@@ -65,8 +65,17 @@ namespace System.IO.Compression
             {
                 source.CopyTo(target);
             }
+            // Keeps the Unix mode stored with the entry, so an extracted program can be started.
+            int mode = (p_entry.Entry.ExternalAttributes >> 16) & 0x1FF;
+            if (mode != 0 && Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                chmod(p_filename, mode);
+            }
             return true;
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int chmod(string p_path, int p_mode);
 
         public void Close()
         {

@@ -412,7 +412,7 @@ namespace SupportCollector.Collectors
                                     if(sourceFile.EndsWith(type) && sourceFile.Contains("BlizzInstall.log"))
                                     {
 
-                                        Regex regex = new Regex(@"\\");
+                                        Regex regex = new Regex(@"[\\/]");
                                         String[] foldersInPath = regex.Split(sourceFile);
 
                                         // The version comes from the file name. For example,

@@ -645,7 +645,7 @@ namespace SupportCollector.Collectors
 
                                     if (file.EndsWith(logfileType) && file.Contains("Install.log"))
                                     {
-                                        Regex regex = new Regex(@"\\");
+                                        Regex regex = new Regex(@"[\\/]");
                                         string[] tokens = regex.Split(file);
                                         fennetoVersion = tokens[tokens.Length - 1].Replace("Install.log", "");
                                         fennetoVersion = fennetoVersion.Replace("TV", "");

@@ -30,11 +30,11 @@ namespace SupportCollector.Collectors
                     // An empty outputDirectory places files directly in m_outputDirectory.
                     collectSubdirectories = false,
                     outputDirectory = "",
-                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"ITbrain\Backup")},
+                    path = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles"), @"ITbrain\Backup")},
                 new DataHelper.TypeHelper.CollectableDirectory(){
                     collectSubdirectories = false,
                     outputDirectory = "InternalLogs",
-                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"ITbrain\Backup\Internal\Logs")},
+                    path = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles"), @"ITbrain\Backup\Internal\Logs")},
                 new DataHelper.TypeHelper.CollectableDirectory(){
                     collectSubdirectories = true,
                     outputDirectory = "Temp",
@@ -62,7 +62,7 @@ namespace SupportCollector.Collectors
                 new DataHelper.TypeHelper.CollectableFile(){
                     // Copied to the root of the output folder.
                     outputDirectory = "",
-                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"ITbrain\Backup\itbrain_backup_db.json")}
+                    path = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles"), @"ITbrain\Backup\itbrain_backup_db.json")}
         };
 
         //The different registry keys we want to search.

@@ -102,7 +102,7 @@ namespace SupportCollector.Collectors
                             {
                                 // A file matching several patterns is copied and listed once per
                                 // match, so m_tmpLogfiles can hold duplicates.
-                                string[] parts = filePath.Split('\\');
+                                string[] parts = filePath.Split('\\', '/');
                                 // the path, where the files are copied to
                                 string tmpPath = Path.Combine(m_tempFilePath, parts[parts.Length - 1]);
 

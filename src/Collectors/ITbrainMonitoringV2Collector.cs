@@ -31,7 +31,7 @@ namespace SupportCollector.Collectors
         /// Keyed by program name from m_searchProgramms; CollectRegistryData expects the first
         /// entry to exist.
         /// </summary>
-        Dictionary<string, ITbrainData> m_itBrainPrograms = new Dictionary<string, ITbrainData>();
+        Dictionary<string, FenneToData> m_itBrainPrograms = new Dictionary<string, FenneToData>();
 
         static string[] m_RegistrySearchPathsLocalMachine_x64 = new string[] { 
             @"SOFTWARE\Wow6432Node\ITbrain"
@@ -145,7 +145,7 @@ namespace SupportCollector.Collectors
                             {
                                 // Files with the same name from different directories overwrite
                                 // each other in outputDir, while both paths stay listed.
-                                string[] parts = filePath.Split('\\');
+                                string[] parts = filePath.Split('\\', '/');
                                 // the path, where the files are copied to
                                 string tmpPath = Path.Combine(outputDir, parts[parts.Length - 1]);
 
@@ -175,7 +175,7 @@ namespace SupportCollector.Collectors
                 }
                 if (!this.m_itBrainPrograms.ContainsKey(program))
                 {
-                    this.m_itBrainPrograms.Add(program, new ITbrainData());
+                    this.m_itBrainPrograms.Add(program, new FenneToData());
                     this.m_itBrainPrograms[program].m_version = "Version2";
                     this.m_itBrainPrograms[program].logFiles = logFiles;
                     this.m_itBrainPrograms[program].installLogs = installLogs;

@@ -83,7 +83,7 @@ namespace SupportCollector.Collectors
                             //if file ends with search algorithm copy to temp directory
                             if (fileWithPath.EndsWith(endings))
                             {
-                                string[] parts = fileWithPath.Split('\\');
+                                string[] parts = fileWithPath.Split('\\', '/');
                                 // the path, where the files are copied to
                                 string tmpPath = Path.Combine(m_tmpFilePath, parts[parts.Length - 1]);
 

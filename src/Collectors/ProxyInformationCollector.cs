@@ -130,6 +130,10 @@ namespace SupportCollector.Collectors
                         Logger.WriteWarn(this.ToString() + ": No result for " + urlConstants[i] + ".");
                     }
                 }
+                catch (UriFormatException)
+                {
+                    Logger.WriteWarn(this.ToString() + ": No result for " + urlConstants[i] + ".");
+                }
             }
             // The file is written only when at least one line arrived; otherwise wpadPath stays
             // null and no wpad.txt is produced.

@@ -46,6 +46,10 @@ namespace SupportCollector.Collectors
             // The path is set here rather than in the constructor, so GetCollectedData returns
             // null before StartCollecting has run.
             m_autorunsPath = Path.Combine(autoRunDumpLocation, m_autorunsName);
+            if (!File.Exists(Path.Combine(internalsDropPath, autoRunS)))
+            {
+                UnzipSysInternalsSuite();
+            }
             EvaluateAutoruns();
         }
 

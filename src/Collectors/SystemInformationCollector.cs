@@ -142,7 +142,7 @@ namespace SupportCollector.Collectors
                 // Before Windows 7 OSArchitecture is unavailable, so Architecture is overwritten
                 // with Win32_ComputerSystem.SystemType; the indexer avoids the duplicate-key error
                 // Add would raise.
-                if (Helper.GetWinVersion() < WinVersion.Win7) //Workaround fuer Win-Versionen unter Win7
+                if (Helper.GetWinVersion() < Helper.WinVersion.Win7) //Workaround fuer Win-Versionen unter Win7
                 {
                     searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystem");
 

@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using SupportCollector.DataHelper;
 using Microsoft.Win32;
 using System.IO;
-using SupportCollector.DataHelper.TypeHelper;
 
 
-namespace SupportCollector.Collectors
+namespace SupportCollector.DataHelper
 {
+    using SupportCollector.DataHelper.TypeHelper;
+
     /// <summary>
     /// Expands the requested keys into all their subkeys, reads their values as plain strings and
     /// writes them into one .reg.txt file per program.
@@ -80,7 +81,7 @@ namespace SupportCollector.Collectors
         {
             foreach (string subKeyName in key.GetSubKeyNames())
             {
-                RegKey subKey = new RegKey(subKeyName, Path.Combine(key.Name, subKeyName));
+                RegKey subKey = new RegKey(subKeyName, key.Name.Substring(key.Name.IndexOf('\\') + 1));
                 subKey.m_baseHive = baseHive;
                 // Added keys are values only in the next pass; each expanded key adds its whole
                 // subtree to m_data.registry.
