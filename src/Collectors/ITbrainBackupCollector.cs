@@ -42,7 +42,7 @@ namespace SupportCollector.Collectors
                 new DataHelper.TypeHelper.CollectableDirectory(){
                     collectSubdirectories = true,
                     outputDirectory = @"Jobs",
-                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"ITBrain\Backup\Jobs\{6E820F39-1F0F-4C22-A9F6-5E7CAE6F6FA7}")}
+                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"ITbrain\Backup\Jobs\{6E820F39-1F0F-4C22-A9F6-5E7CAE6F6FA7}")}
         };
 
         //The extensions to search for.
