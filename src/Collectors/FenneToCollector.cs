@@ -548,7 +548,7 @@ namespace SupportCollector.Collectors
                 }
                 if (m_newestOEMInstallDir.Value != "")
                 {
-                    string[] pathsToken = m_newestOEMInstallDir.Value.Split('\\');
+                    string[] pathsToken = m_newestOEMInstallDir.Value.Split('\\', '/');
                     comApi = new ComApiCollector(m_newestOEMInstallDir.Value, InstallAPI, pathsToken[pathsToken.Length - 1] + "\n\r", false);
                     Logger.WriteInfo(string.Format("{0}: Start OEM ComApiCollector", this.ToString()));
                     comApi.StartCollecting();
