@@ -209,7 +209,7 @@ namespace SupportCollector.Collectors
                                     addIn.Status = "Load on demand";
                                     break;
                                 }
-                            case "16":
+                            case "10": // 16; the registry collector gives DWORD values in hex
                                 {
                                     addIn.Status = "Load first time, then load on demand";
                                     break;
