@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
@@ -25,14 +26,6 @@ namespace SupportCollector.Tests
         public SystemCollectorTests()
         {
             Controller.GetInstance();
-        }
-
-        private static string LogOf(Action p_run)
-        {
-            string log = Path.Combine(Controller.m_tempPath, "BelmeBex.log");
-            int start = File.Exists(log) ? File.ReadAllText(log).Length : 0;
-            p_run();
-            return File.ReadAllText(log).Substring(start);
         }
 
         // Runs p_method of the collector (StartCollecting when null) and returns its model.
@@ -123,20 +116,37 @@ namespace SupportCollector.Tests
         }
 
         [Fact]
-        public void SystemInformationLogsTheWmiErrorAndReturnsItsModel()
+        public void SystemInformationReadsTheOsValuesTheServicesAndTheHotfixes()
         {
-            CollectorModel model = null;
-            string log = LogOf(() => model = Run(new SystemInformationCollector(Controller.m_tempPathData)));
+            SystemInformationCollectorModel model = (SystemInformationCollectorModel)Run(new SystemInformationCollector(Controller.m_tempPathData));
 
-            Assert.Matches("Error in collecting Systeminformation \\(System.NotImplementedException(.|\\n)*SystemInformationCollector: End collecting", log);
-            Assert.Empty(((SystemInformationCollectorModel)model).m_OSInformations);
+            Assert.Equal(Environment.MachineName, model.m_OSInformations["ComputerName"]);
+            Assert.Matches("^\\d\\d:\\d\\d:\\d\\d \\d\\d-\\d\\d-\\d{4} \\(UTC[+-]\\d+\\)$", model.m_OSInformations["LocaleDateTime"]);
+            Assert.True(model.m_OSInformations.ContainsKey("OS") && model.m_OSInformations.ContainsKey("Language"));
+            Assert.NotEmpty(model.m_services.service);
+            Assert.Contains("<th>HotFixID</th>", File.ReadAllText(model.m_hotfixDumpPath));
         }
 
         [Fact]
-        public void NetworkCollectorWritesTheToolOutputsAndReadsEcn()
+        public void NetworkCollectorWritesTheToolOutputsReadsEcnAndTheAdaptersAndCopiesTheHosts()
         {
-            NetworkCollectorModel model = null;
-            string log = LogOf(() => model = (NetworkCollectorModel)Run(new NetworkCollector(false, Controller.m_tempPathData)));
+            // Run from a folder holding the Windows hosts path, under both names Mono reads it by.
+            string etc = Path.Combine(m_host, "c:", "Windows", "System32", "drivers", "etc");
+            Directory.CreateDirectory(etc);
+            Process.Start("ln", "-s /etc/hosts " + Path.Combine(etc, "hosts")).WaitForExit();
+            Process.Start("ln", "-s /etc/hosts \"" + Path.Combine(m_host, @"c:\Windows\System32\drivers\etc\hosts") + "\"").WaitForExit();
+            File.Delete(Path.Combine(Controller.m_tempPathData, "hosts.txt"));
+            string folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = m_host;
+            NetworkCollectorModel model;
+            try
+            {
+                model = (NetworkCollectorModel)Run(new NetworkCollector(false, Controller.m_tempPathData));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
 
             Assert.Contains("Windows IP Configuration", File.ReadAllText(model.m_ipConfigPath));
             Assert.Contains("IPv4 Route Table", File.ReadAllText(model.m_routeTablePath));
@@ -145,7 +155,10 @@ namespace SupportCollector.Tests
             Assert.Contains("Tracing route to 2001:4860:4860::8888", File.ReadAllText(model.m_tracertPathV6));
             Assert.Equal("1 3 4".Contains(File.ReadAllText("/proc/sys/net/ipv4/tcp_ecn").Trim()), model.m_ecnState);
             Assert.Equal("-", NetworkAdapterData.m_pubIp);
-            Assert.Matches("Error in collecting NetworkAdapter information(.|\\n)*NetworkCollector: End collecting", log);
+            string[] addresses = NetworkInterface.GetAllNetworkInterfaces().Where(adapter => adapter.OperationalStatus == OperationalStatus.Up)
+                .SelectMany(adapter => adapter.GetIPProperties().UnicastAddresses).Select(unicast => unicast.Address.ToString()).ToArray();
+            Assert.Contains(model.m_adapterData, adapter => adapter.m_mac != null && addresses.Intersect((adapter.m_IPv4 + "; " + adapter.m_IPv6).Split(new[] { "; " }, StringSplitOptions.None)).Any());
+            Assert.Equal(File.ReadAllText("/etc/hosts"), File.ReadAllText(model.m_hostsFilePath));
         }
 
         [Fact]
