@@ -694,7 +694,7 @@ namespace SupportCollector.Collectors
         {
             Logger.WriteInfo(String.Format("{0}: Start finding other important AppData", this.ToString()));
             string tempTVVersionName = null;
-            if (path.Contains(@"Fenneto\SupportCollector\Data\Appdata\Blizz"))
+            if (path.Replace('/', '\\').Contains(@"Fenneto\SupportCollector\Data\Appdata\Blizz"))
             {
                 tempTVVersionName = "Blizz";
             }

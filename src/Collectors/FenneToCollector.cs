@@ -927,16 +927,16 @@ namespace SupportCollector.Collectors
         {
             Logger.WriteInfo(string.Format("{0}: Start finding other important AppData", this.ToString()));
             string tmVersion;
-            if (path.Contains(@"Temp\Fenneto\SupportCollector\Data\Appdata\" + m_additionalTvVersionName))
+            if (path.Replace('/', '\\').Contains(@"Temp\Fenneto\SupportCollector\Data\Appdata\" + m_additionalTvVersionName))
             {
                 tmVersion = m_additionalTvVersionName;
 
             }
-            else if (path.Contains(@"Temp\Fenneto\SupportCollector\Data\Appdata\FenneTo"))
+            else if (path.Replace('/', '\\').Contains(@"Temp\Fenneto\SupportCollector\Data\Appdata\FenneTo"))
             {
                 tmVersion = "Fenneto";
             }
-            else if (path.Contains(@"Temp\Fenneto\SupportCollector\Data\Appdata\OEM"))
+            else if (path.Replace('/', '\\').Contains(@"Temp\Fenneto\SupportCollector\Data\Appdata\OEM"))
             {
                 tmVersion = "OEM";
             }
@@ -1045,11 +1045,11 @@ namespace SupportCollector.Collectors
                     if (m_tvPrograms.ContainsKey("Fenneto"))
                     {
                         string version = "";
-                        if (path.Contains(@"Fenneto\SupportCollector\Data\OEM_"))
+                        if (path.Replace('/', '\\').Contains(@"Fenneto\SupportCollector\Data\OEM_"))
                         {
                             version = @"OEM";
                         }
-                        else if (path.Contains(@"Fenneto\SupportCollector\Data\" + m_additionalTvVersionName))
+                        else if (path.Replace('/', '\\').Contains(@"Fenneto\SupportCollector\Data\" + m_additionalTvVersionName))
                         {
                             version = m_additionalTvVersionName;
                         }

@@ -15,11 +15,6 @@ namespace SupportCollector.ToHtml
     /// </summary>
     public class HtmlPage
     {
-        /// <summary>
-        /// The important data of a product version, in the order they are shown.
-        /// </summary>
-        private static readonly string[] m_importantData = { "ClientID", "Version", "InstallationDirectory", "LicenseType", "Proxy_IP" };
-
         private List<CollectorModel> m_models;
         private StringBuilder m_html;
 
@@ -175,18 +170,16 @@ namespace SupportCollector.ToHtml
         }
 
         /// <summary>
-        /// One program version: its important data (when it has any) and its files.
+        /// One program version: each entry of its important data, in its order, and its files.
         /// </summary>
         private void AddProgram(string p_title, FenneToData p_data)
         {
             m_html.AppendFormat("<h3>{0}</h3>\n<table>\n", Encode(p_title));
-            if (p_data.importantData != null && p_data.importantData.Count > 0)
+            if (p_data.importantData != null)
             {
-                foreach (string name in m_importantData)
+                foreach (KeyValuePair<string, string> entry in p_data.importantData)
                 {
-                    string value;
-                    p_data.importantData.TryGetValue(name, out value);
-                    AddRow(name, Encode(value));
+                    AddRow(entry.Key, Encode(entry.Value));
                 }
             }
             AddRow("Reg files", Links(p_data.regFiles));

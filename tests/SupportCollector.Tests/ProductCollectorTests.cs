@@ -135,6 +135,7 @@ namespace SupportCollector.Tests
                 Key(Registry.LocalMachine, addIns + "FenneTo.MeetingAddin64", "FriendlyName", "FenneTo Meeting Add-In (64)");
                 Key(Registry.LocalMachine, addIns + "Other.Addin", "FriendlyName", "Other Add-In", "LoadBehavior", 16);
                 Files(Path.Combine(m_host, "Windows"), "Mini0101.dmp", "dump");
+                Key(Registry.ClassesRoot, "FenneTo.Application");
                 FenneToCollector collector = new FenneToCollector(false, "null", Controller.m_tempPathData);
 
                 string log = LogOf(collector.StartCollecting);
@@ -142,6 +143,7 @@ namespace SupportCollector.Tests
                 FenneToCollectorModel model = (FenneToCollectorModel)collector.GetCollectedData();
                 AssertVersion15(model, "Fenneto", install, "SecurityPasswordAES", "TV15Install.log");
                 Assert.Contains("collect nslookup.exe information from Address: server331.fenneto.com", log);
+                Assert.Contains("API access: FenneTo version is 15.2.3 - API version is 15.2.3.", log);
                 Assert.Equal(Data("WindowsDumps", "Mini0101.dmp"), Norm(model.m_tvPrograms["Fenneto"]["Windows Dumps"].logFilesInAppdata.Single()));
                 Assert.True(model.m_outlookAddInCollectorModel.m_markFenneTo);
                 Assert.Equal(Sorted("fenneto.meetingaddin:True:Load at startup", "fenneto.meetingaddin64:True:", "other.addin:False:Load first time, then load on demand"),
@@ -158,6 +160,8 @@ namespace SupportCollector.Tests
             {
                 string install = SeedProduct("Blizz", "Blizz", "AccessToken");
                 Key(Registry.CurrentUser, @"SOFTWARE\Blizz\MachineFallback", "UserSetting", "fallback");
+                Key(Registry.ClassesRoot, "Blizz.Application");
+                Files(Path.Combine(s_appData, "Blizz"), "Connections.txt", c_router);
                 BlizzCollector collector = new BlizzCollector(false, null, Controller.m_tempPathData);
 
                 collector.StartCollecting();
@@ -166,6 +170,7 @@ namespace SupportCollector.Tests
                 FenneToData data = AssertVersion15(model, "Blizz", install, "AccessToken", "TV15BlizzInstall.log");
                 Assert.Equal(new[] { "", @"[HKEY_CURRENT_USER\software\blizz\machinefallback]", "\"UserSetting\"=\"fallback\"" }, File.ReadAllLines(data.regFiles[0]).Skip(9));
                 Assert.Equal("POWERSHELL API TEST=Test failed|INTEROP API TEST=Test success", Results(model));
+                Assert.Equal(Data("Appdata", "Blizz", "Connections.txt"), Norm(model.m_tvPrograms["Blizz"]["Connections"].logFilesInAppdata.Single()));
             });
         }
 
@@ -187,7 +192,8 @@ namespace SupportCollector.Tests
                 Assert.Equal(install, data.m_InstallDir);
                 Assert.Contains("\"Version\"=\"15.1.0\"", File.ReadAllText(data.regFiles.Single()));
                 Assert.Contains(Data("Appdata", "MyOEM", "MyOEM.log"), model.m_appDataLogs.Select(Norm));
-                Assert.Equal("POWERSHELL API TEST=Test failed|INTEROP API TEST=Test success|MyOEM\n\rPOWERSHELL API TEST=Test failed|MyOEM\n\rINTEROP API TEST=Test success", Results(model));
+                // No FenneTo.Application is registered, so both interop probes fail.
+                Assert.Equal("POWERSHELL API TEST=Test failed|INTEROP API TEST=Test failed|MyOEM\n\rPOWERSHELL API TEST=Test failed|MyOEM\n\rINTEROP API TEST=Test failed", Results(model));
             });
         }
 

@@ -31,6 +31,7 @@ namespace SupportCollector.Tests
                 FenneToData version = new FenneToData();
                 version.importantData.Add("ClientID", "12345");
                 version.importantData.Add("InstallationDirectory", @"C:\Program Files\Fenne & <To>");
+                version.importantData.Add("Large Dumpfile (MEMORY.DMP)", @"C:\Windows\MEMORY.DMP (42 Bytes)");
                 version.logFiles.Add(log);
                 Dictionary<string, AddIn> addIns = new Dictionary<string, AddIn>
                 {
@@ -57,9 +58,11 @@ namespace SupportCollector.Tests
                 Assert.True(IndexIn(html, "<h2>ITbrain Backup</h2>") < IndexIn(html, "<h2>Network</h2>"));
                 Assert.True(IndexIn(html, "<h2>Network</h2>") < IndexIn(html, "<h2>Installed software</h2>"));
                 Assert.Contains("<h3>Fenneto 15</h3>", html);
-                Assert.Contains("<tr><th>ClientID</th><td>12345</td></tr>", html);
-                Assert.Contains("<tr><th>InstallationDirectory</th><td>C:\\Program Files\\Fenne &amp; &lt;To&gt;</td></tr>", html);
-                Assert.Contains("<tr><th>Version</th><td>-</td></tr>", html);
+                // Each entry of the important data, in its order, and no other.
+                Assert.True(IndexIn(html, "<tr><th>ClientID</th><td>12345</td></tr>")
+                    < IndexIn(html, "<tr><th>InstallationDirectory</th><td>C:\\Program Files\\Fenne &amp; &lt;To&gt;</td></tr>"));
+                Assert.True(IndexIn(html, "<tr><th>InstallationDirectory</th>") < IndexIn(html, "<tr><th>Large Dumpfile (MEMORY.DMP)</th><td>C:\\Windows\\MEMORY.DMP (42 Bytes)</td></tr>"));
+                Assert.DoesNotContain("<tr><th>Version</th>", html);
                 Assert.Contains("<tr><th>Log files</th><td><a href=\"Data/Fenne%20To.log\">Data/Fenne To.log</a></td></tr>", html);
                 Assert.Contains("<tr><th>AppData logs (all)</th><td>-</td></tr>", html);
                 Assert.Contains("<tr><th>API</th><td>OK</td></tr>", html);
