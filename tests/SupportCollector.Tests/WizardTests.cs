@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using SupportCollector;
@@ -54,6 +57,104 @@ namespace SupportCollector.Tests
             Assert.Same(welcome, host.WizardPages.MovePagePrevious());
             Assert.Equal(WizardPageLocation.Start, host.WizardPages.PageLocation);
             Assert.Null(host.WizardPages.MovePagePrevious());
+        }
+
+        private static Button PageButton(CollectingPage p_page, string p_name)
+        {
+            return (Button)typeof(CollectingPage).GetField(p_name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(p_page);
+        }
+
+        // Pumps the window's messages until p_state holds; fails after a minute.
+        private static void WaitUntil(Func<bool> p_state)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!p_state())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromMinutes(1), "the page did not reach the state");
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        [Fact]
+        public void StopCancelsTheRunWithNextDisabledAndNoZipAndStartCollectsAgain()
+        {
+            // The only collector is msinfo32.exe, one that tells it has started and then waits for the go file.
+            string msinfo = Path.Combine(HostEnvironment.Prepare(), "bin", "msinfo32.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(msinfo));
+            File.WriteAllText(msinfo, "#!/bin/bash\ntouch \"$0.started\"\nwhile [ ! -f \"$0.go\" ]; do sleep 0.1; done\n");
+            Process.Start("chmod", "+x " + msinfo).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(msinfo) + Path.PathSeparator + path);
+            ActiveCollectors active = new ActiveCollectors();
+            foreach (string key in "fenneto blizz itMonitoring itBackup itAntiMalware sys net proxy software".Split(' '))
+            {
+                active.Add("chk_" + key, false);
+            }
+            Controller controller = Controller.GetInstance();
+            string zip = Path.Combine(Application.StartupPath, "TV_SC_12345_WIN.zip");
+            File.Delete(zip);
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\FenneTo"))
+            {
+                key.SetValue("ClientID", 12345, RegistryValueKind.DWord);
+            }
+            WizardHost host = new WizardHost();
+            CollectingPage page = new CollectingPage("null", active);
+            host.WizardPages.Add(1, page);
+            host.WizardPages.Add(2, new EndPage());
+            host.LoadWizard();
+            host.Show();
+            try
+            {
+                PageButton(page, "btn_start").PerformClick();
+                WaitUntil(() => File.Exists(msinfo + ".started"));
+                PageButton(page, "btn_stop").PerformClick();
+                File.WriteAllText(msinfo + ".go", "");
+                WaitUntil(() => !page.isBusy);
+
+                Assert.Equal("Collecting was cancelled.", CollectingPage.listBox1.Items[CollectingPage.listBox1.Items.Count - 1]);
+                Assert.False(NextButton(host).Enabled);
+                Assert.False(File.Exists(zip));
+
+                PageButton(page, "btn_start").PerformClick();
+                WaitUntil(() => !page.isBusy);
+
+                Assert.Equal("Collecting finished.", CollectingPage.listBox1.Items[CollectingPage.listBox1.Items.Count - 1]);
+                Assert.True(NextButton(host).Enabled);
+                Assert.Equal(zip, controller.m_zipfilePath);
+                Assert.True(File.Exists(zip));
+            }
+            finally
+            {
+                host.Hide();
+                Environment.SetEnvironmentVariable("PATH", path);
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Wow6432Node\FenneTo");
+                File.Delete(zip);
+            }
+        }
+
+        [Fact]
+        public void ClosingTheWindowDeletesTheTempFolder()
+        {
+            Controller.GetInstance();
+            WizardHost host = new WizardHost();
+            host.WizardPages.Add(1, new WelcomePage());
+            host.LoadWizard();
+            host.Show();
+            Assert.True(Directory.Exists(Controller.m_tempPath));
+
+            host.Close();
+
+            try
+            {
+                Assert.False(Directory.Exists(Controller.m_tempPath));
+            }
+            finally
+            {
+                // The other tests collect into the temp folder and read its log.
+                Directory.CreateDirectory(Controller.m_tempPathData);
+                Logger.WriteLogStart();
+            }
         }
 
         [Fact]
