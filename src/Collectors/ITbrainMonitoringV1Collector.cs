@@ -113,7 +113,16 @@ namespace SupportCollector.Collectors
                                 }
                                 
                                 //copy file to tempdirectory
-                                File.Copy(filePath, tmpPath, true);
+                                try
+                                {
+                                    File.Copy(filePath, tmpPath, true);
+                                }
+                                catch (Exception e)
+                                {
+                                    // A file that cannot be copied, such as a log held open, is skipped; the scan goes on.
+                                    Logger.WriteError(String.Format("{0}: Error in Collecting Logfile {1} ({2})", this.ToString(), filePath, e.ToString()));
+                                    continue;
+                                }
                                 
                                 //add file to temp logfile list
                                 m_tmpLogfiles.Add(tmpPath);
@@ -125,7 +134,6 @@ namespace SupportCollector.Collectors
             }
             catch (Exception e)
             {
-                // One failing file ends the whole scan; files already copied stay in the list.
                 Logger.WriteError(String.Format("{0}: Error in Collecting Logfiles ({1})", this.ToString(), e.ToString()));
             }
         }

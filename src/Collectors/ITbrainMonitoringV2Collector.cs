@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Win32;
 using SupportCollector.DataHelper;
 
@@ -112,7 +113,8 @@ namespace SupportCollector.Collectors
             }
             foreach (String program in m_searchProgramms)
             {
-                foreach (string searchPath in searchDirectories)
+                // A 32-bit process on 64-bit Windows gets the x86 folder in both program files variables.
+                foreach (string searchPath in searchDirectories.Distinct())
                 {
                     searchFilesinDirectory(program, searchPath, this.outputDir);
                 }
@@ -156,11 +158,18 @@ namespace SupportCollector.Collectors
                                 }
 
                                 //copy file to tempdirectory
-                                File.Copy(filePath, tmpPath, true);
+                                try
+                                {
+                                    File.Copy(filePath, tmpPath, true);
+                                }
+                                catch (Exception e)
+                                {
+                                    // A file that cannot be copied, such as a log held open, is skipped; the scan goes on.
+                                    Logger.WriteError(String.Format("{0}: Error in Collecting Logfile {1} ({2})", this.ToString(), filePath, e.ToString()));
+                                    continue;
+                                }
 
-                                // Case-sensitive here, unlike the case-insensitive pattern match
-                                // above.
-                                if (filePath.Contains("install.log"))
+                                if (filePath.ToUpperInvariant().Contains("INSTALL.LOG"))
                                 {
                                     installLogs.Add(tmpPath);
                                 }

@@ -121,6 +121,34 @@ namespace SupportCollector.Tests
         }
 
         [Fact]
+        public void ALogHeldOpenIsSkippedAndTheRestOfItsFolderIsStillCollected()
+        {
+            string root = Prepare();
+            try
+            {
+                string v1 = Seed(Path.Combine(root, "Program Files (x86)", "ITbrain Agent"), "agent.log", "settings.ini", "config.xml");
+                string v2 = Seed(Path.Combine(root, "Program Files", "ITbrain", "Monitoring"), "monitor.log", "state.json", "update.log");
+                // The first file of each folder, as the collectors list them, is held open as a running agent holds its log.
+                using (new FileStream(Directory.GetFiles(v1)[0], FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                using (new FileStream(Directory.GetFiles(v2)[0], FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    ITbrainMonitoringV1Collector monitoringV1 = new ITbrainMonitoringV1Collector();
+                    monitoringV1.StartCollecting();
+                    ITbrainMonitoringV2Collector monitoringV2 = new ITbrainMonitoringV2Collector();
+                    monitoringV2.StartCollecting();
+
+                    Assert.Equal(2, ((ITbrainMonitoringV1CollectorModel)monitoringV1.GetCollectedData()).m_tmpLogfiles.Count);
+                    FenneToData data = ((ITbrainMonitoringV2CollectorModel)monitoringV2.GetCollectedData()).m_itBrainPrograms["Monitoring"];
+                    Assert.Equal(2, data.logFiles.Count);
+                }
+            }
+            finally
+            {
+                Cleanup(root);
+            }
+        }
+
+        [Fact]
         public void BackupCollectsTheJobFolderTheProductLogsAndTheRegFile()
         {
             string root = Prepare();
