@@ -159,17 +159,19 @@ namespace SupportCollector
                 string zipFilename;
                 try
                 {
-                    // The 32-bit view under Wow6432Node is tried first. A missing key makes key
-                    // null, and the NullReferenceException sends control to the native path.
+                    // The 32-bit view under Wow6432Node is tried first. A missing key or ClientID
+                    // value throws a NullReferenceException and sends control to the native path.
                     try
                     {
                         key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\FenneTo");
-                        cid = Convert.ToInt32(key.GetValue("ClientID"));
+                        cid = (int)key.GetValue("ClientID");
+                        key.Close();
                     }
                     catch
                     {
                         key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\FenneTo");
-                        cid = Convert.ToInt32(key.GetValue("ClientID"));
+                        cid = (int)key.GetValue("ClientID");
+                        key.Close();
                     }
 
                     idPrefix = "TV_SC_" + cid.ToString() + "_WIN";
@@ -221,19 +223,24 @@ namespace SupportCollector
             // so the log packed in the archive includes the error and warning totals.
             Logger.WriteLogSummary();
 
-            // Add all collected files to the archive
-            foreach (string file in allFiles)
+            try
             {
-                // Skips any file whose path contains the archive name, case-insensitively, so an
-                // archive lying inside the temp folder is not packed into itself.
-                if (!file.ToLower().Contains(p_fileName.ToLower()))
+                // Add all collected files to the archive
+                foreach (string file in allFiles)
                 {
-                    zip.AddFile(ZipStorer.Compression.Deflate, file, file.Replace(m_tempPath, ""), "");
-                    Thread.Sleep(10); // Without this line there are random issues with corrupt zip-archives!
+                    // Skips any file whose path contains the archive name, case-insensitively, so an
+                    // archive lying inside the temp folder is not packed into itself.
+                    if (!file.ToLower().Contains(p_fileName.ToLower()))
+                    {
+                        zip.AddFile(ZipStorer.Compression.Deflate, file, file.Replace(m_tempPath, ""), "");
+                        Thread.Sleep(10); // Without this line there are random issues with corrupt zip-archives!
+                    }
                 }
             }
-
-            zip.Close();
+            finally
+            {
+                zip.Close();
+            }
 
             return 1;
         }

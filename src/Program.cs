@@ -36,11 +36,11 @@ namespace SupportCollector
                 for (int i = 0; i < args.Length; i++)
                 {
                     // An argument containing "--" becomes an upper-cased key. A following plain
-                    // argument becomes its value, and a later value replaces an earlier one. A
-                    // repeated key makes Add throw.
+                    // argument becomes its value, and a later value or a repeated key replaces an
+                    // earlier one.
                     if (args[i].Contains("--"))
                     {
-                        command.Add(args[i].ToUpper(), "");
+                        command[args[i].ToUpper()] = "";
                         lastKey = args[i].ToUpper();
                     }
                     else
@@ -60,10 +60,8 @@ namespace SupportCollector
                     switch (entry.Key)
                     {
                         case ("--FENNETOOEM"):
-                            // Checks the length of the first argument, not of the key being
-                            // handled, so this only holds when the OEM switch comes first.
                             // "--FENNETOOEM" is 12 characters long.
-                            if (args[0].Length == 12)
+                            if (entry.Key.Length == 12)
                             {
                                 additionalTvVersionName = entry.Value;
                                 Console.WriteLine("Checking for Additional TV-OEM Version named: " + additionalTvVersionName);

@@ -89,8 +89,8 @@ namespace SupportCollector
         /// </summary>
         private static void ExtractEmbeddedResource()
         {
-            System.Drawing.Bitmap bitmap = Properties.Resources.SupCol_HTML;
             // Saved through a stream, so the path is opened by the framework rather than by GDI+.
+            using (System.Drawing.Bitmap bitmap = Properties.Resources.SupCol_HTML)
             using (FileStream logo = File.Create(Path.Combine(Controller.m_tempPath, "SupportCollector_Logo.png")))
             {
                 bitmap.Save(logo, System.Drawing.Imaging.ImageFormat.Png);

@@ -168,6 +168,28 @@ namespace SupportCollector.Tests
         }
 
         [Fact]
+        public void TheOemSwitchIsTakenAfterAnotherSwitch()
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "SupportCollector.exe --selectCollectors --fenneToOEM ACME")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            // Its own temp folder, since the program deletes the one of the other tests.
+            start.EnvironmentVariables["TMPDIR"] = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SupportCollectorOemSwitch")).FullName;
+            using (Process program = Process.Start(start))
+            {
+                System.Threading.Tasks.Task<string> line = program.StandardOutput.ReadLineAsync();
+                bool printed = line.Wait(TimeSpan.FromSeconds(30));
+                program.Kill();
+
+                Assert.True(printed, "the wrong-command message showed instead");
+                Assert.Equal("Checking for Additional TV-OEM Version named: ACME", line.Result);
+            }
+        }
+
+        [Fact]
         public void ACollectorClearedOnTheSelectionPageStaysOutOfTheRun()
         {
             Controller.GetInstance();

@@ -80,7 +80,10 @@ namespace SupportCollector.Wizzard.Pages
             }
             e.DrawBackground();
             e.DrawFocusRectangle();
-            e.Graphics.DrawString(listBox1.Items[e.Index].ToString(), e.Font, new SolidBrush(e.ForeColor), e.Bounds);
+            using (SolidBrush brush = new SolidBrush(e.ForeColor))
+            {
+                e.Graphics.DrawString(listBox1.Items[e.Index].ToString(), e.Font, brush, e.Bounds);
+            }
         }
 
         #region IWizardPage Members
@@ -249,7 +252,14 @@ namespace SupportCollector.Wizzard.Pages
                         foreach(String processName in processNames) {
                             foreach(Process proc in Process.GetProcessesByName(processName))
                             {
-                                proc.Kill();
+                                try
+                                {
+                                    proc.Kill();
+                                }
+                                catch (Exception)
+                                {
+                                    // already exited; the other processes are still ended
+                                }
                             }
                         }
                     } catch (Exception) {

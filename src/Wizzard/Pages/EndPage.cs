@@ -18,7 +18,10 @@ namespace SupportCollector.Wizzard.Pages
             // length, so that text must contain this same address.
             String linkText = "https://vendor.example/support/";
             int linkTextPosition = this.lbl_endPage.Text.IndexOf("https");
-            this.lbl_endPage.Links.Add(linkTextPosition, linkText.Length, linkText);
+            if (linkTextPosition >= 0)
+            {
+                this.lbl_endPage.Links.Add(linkTextPosition, linkText.Length, linkText);
+            }
         }
 
         private void LocalizeTexts()
