@@ -34,7 +34,7 @@ namespace SupportCollector.Collectors
         private String g_tmpFilePath;
         private string m_neutralInstallDir;
         private string m_currentVersion;
-        private List<string> m_appDataLogs;
+        private List<string> m_appDataLogs = new List<string>();
 
         private String g_additionalBlizzVersionName;
 
@@ -119,7 +119,7 @@ namespace SupportCollector.Collectors
 
         public override CollectorModel GetCollectedData()
         {
-            // m_appDataLogs stays null if CollectLogFiles failed before reading the AppData
+            // m_appDataLogs stays empty if CollectLogFiles failed before reading the AppData
             // folder.
             BlizzCollectorModel collectorModul = new BlizzCollectorModel(m_tvPrograms, m_appDataLogs, m_apiResults);
             return collectorModul;
@@ -537,16 +537,19 @@ namespace SupportCollector.Collectors
 
                         Logger.WriteInfo(String.Format("{0}: End collecting logfiles in " + env, this.ToString()));
                         // TMP Logs for other versions, if any
-                        foreach(string directory in Directory.GetDirectories(tempInstallDir, "Version*"))
+                        if (Directory.Exists(tempInstallDir))
                         {
-                            LogCollector searchTempLogsInOtherVersions = new LogCollector(directory, Path.Combine(Path.Combine(desDirectory, "Blizz_" + Path.GetFileName(directory)), Path.Combine("TMPData", Path.GetFileName(directory))));
+                            foreach(string directory in Directory.GetDirectories(tempInstallDir, "Version*"))
+                            {
+                                LogCollector searchTempLogsInOtherVersions = new LogCollector(directory, Path.Combine(Path.Combine(desDirectory, "Blizz_" + Path.GetFileName(directory)), Path.Combine("TMPData", Path.GetFileName(directory))));
 
-                            searchTempLogsInOtherVersions.StartCollecting();
+                                searchTempLogsInOtherVersions.StartCollecting();
 
-                            LogCollectorModel logCollectorModel = (LogCollectorModel)searchTempLogsInOtherVersions.GetCollectedData();
-                            // AddRange does not check for duplicates, unlike the loop for the
-                            // current version above.
-                            m_tempData.AddRange(logCollectorModel.m_tmpLogfiles);
+                                LogCollectorModel logCollectorModel = (LogCollectorModel)searchTempLogsInOtherVersions.GetCollectedData();
+                                // AddRange does not check for duplicates, unlike the loop for the
+                                // current version above.
+                                m_tempData.AddRange(logCollectorModel.m_tmpLogfiles);
+                            }
                         }
                     }
                 }
@@ -732,9 +735,9 @@ namespace SupportCollector.Collectors
              * 2. "Blizz11_Service_00543B37.mdmp"
              * 3. "Blizz11_Service_Desktop_004BA042.mdmp"*/
             String[] fileNameSplit = fileName.Split(new Char[] { '_' });
-            // The second part of the name is taken as the version. "Blizz11_0054F553.mdmp" gives
-            // "0054F553", not "11". A name without '_' throws IndexOutOfRange outside the try.
-            String fileVersion = fileNameSplit[1];
+            // The digits of the first part of the name are the version, so "Blizz11_0054F553.mdmp"
+            // gives "11"; a name without '_' is read the same way.
+            String fileVersion = Regex.Match(fileNameSplit[0], @"\d+").Value;
             try
             {
 
@@ -810,9 +813,9 @@ namespace SupportCollector.Collectors
                     // in "Version15" goes to that key, and the key is created if it is missing.
                     if (m_tvPrograms.ContainsKey("Blizz"))
                     {
-                        string program = "";
-                        // If the path does not contain "Blizz", program stays empty and the lookup
-                        // below throws KeyNotFoundException.
+                        // A path without "Blizz" belongs to the program whose data folder holds
+                        // it, for example "Server" for Server_Version15.
+                        string program = filePath.Substring(Controller.m_tempPathData.Length + 1).Split('_')[0];
                         if (filePath.Contains("Blizz"))
                         {
                             program = "Blizz";
@@ -862,9 +865,9 @@ namespace SupportCollector.Collectors
                 {
                     if (entry.m_name.Equals("Version"))
                     {
-                        // Keeps only the first two characters of the value. For example, "15.2.3"
-                        // gives "Version15", but "9.0" gives "Version9.".
-                        m_currentVersion = "Version" + entry.m_value.Substring(0, 2);
+                        // Keeps the major version of the value. For example, "15.2.3" gives
+                        // "Version15" and "9.0" gives "Version9".
+                        m_currentVersion = "Version" + entry.m_value.Split('.')[0];
                     }
                 }
             }

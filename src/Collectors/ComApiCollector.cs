@@ -77,8 +77,8 @@ namespace SupportCollector.Collectors
 
                 //check whether API commands work
                 Logger.WriteInfo(string.Format("{0} : Check API ", this.ToString()));
-                // The PowerShell probe counts as successful whenever the pipeline returns, even
-                // with empty output; only an exception inside RunScript makes it fail.
+                // The PowerShell probe fails when RunScript throws or the script prints no API
+                // version, as when the object could not be created.
                 if (!checkApi())
                 {
                     //test if api commands work
@@ -170,8 +170,8 @@ namespace SupportCollector.Collectors
 
         #region private methods
         /// <summary>
-        /// Returns false at the first command whose script throws; with an empty command list it
-        /// returns true.
+        /// Returns false at the first command whose script throws or prints nothing; with an empty
+        /// command list it returns true.
         /// </summary>
         private bool checkApi()
         {
@@ -180,7 +180,7 @@ namespace SupportCollector.Collectors
                 foreach (string command in m_commandsCheckBlizz)
                 {
                     string output = RunScript(command);
-                    if (output == null)
+                    if (String.IsNullOrWhiteSpace(output))
                     {
                         return false;
                     }
@@ -191,7 +191,7 @@ namespace SupportCollector.Collectors
                 foreach (string command in m_commandsCheckTV)
                 {
                     string output = RunScript(command);
-                    if (output == null)
+                    if (String.IsNullOrWhiteSpace(output))
                     {
                         return false;
                     }

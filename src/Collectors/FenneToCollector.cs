@@ -79,7 +79,7 @@ namespace SupportCollector.Collectors
         /// <summary>
         /// The app data logs
         /// </summary>
-        private List<string> m_appDataLogs;
+        private List<string> m_appDataLogs = new List<string>();
 
         /// <summary>
         /// The temporary data
@@ -955,9 +955,16 @@ namespace SupportCollector.Collectors
             {
                 if (m_tvPrograms.ContainsKey(tmVersion))
                 {
-                    FenneToData info = new FenneToData();
-                    info.logFilesInAppdata.Add(path);
-                    m_tvPrograms[tmVersion].Add("Connections", info);
+                    if (m_tvPrograms[tmVersion].ContainsKey("Connections"))
+                    {
+                        m_tvPrograms[tmVersion]["Connections"].logFilesInAppdata.Add(path);
+                    }
+                    else
+                    {
+                        FenneToData info = new FenneToData();
+                        info.logFilesInAppdata.Add(path);
+                        m_tvPrograms[tmVersion].Add("Connections", info);
+                    }
                 }
             }
             Logger.WriteInfo(string.Format("{0}: End finding other important AppData", this.ToString()));
@@ -975,7 +982,7 @@ namespace SupportCollector.Collectors
             Logger.WriteInfo(string.Format("{0}: Start mapping dumpfile to version", this.ToString()));
             string fileName = Path.GetFileName(path);
             string[] tokens = fileName.Split('_');
-            string version = tokens[1];
+            string version = Regex.Match(tokens[0], @"\d+").Value;
             try
             {
                 if (m_tvPrograms.ContainsKey(tvVersionName))
@@ -1164,18 +1171,20 @@ namespace SupportCollector.Collectors
         private string GetCurrentVersion(List<IReg> p_registryEntry)
         {
             Logger.WriteInfo(string.Format("{0}: Get current version", this.ToString()));
+            string version = null;
+            foreach (IReg entry in p_registryEntry)
+            {
+                if (entry.m_name.Equals("Version"))
+                {
+                    version = "Version" + entry.m_value.Split('.')[0];
+                }
+            }
+            //m_currentVersion keeps the first version found; keys without a version value fall back to it
             if (m_currentVersion == null)
             {
-                foreach (IReg entry in p_registryEntry)
-                {
-                    if (entry.m_name.Equals("Version"))
-                    {
-                        m_currentVersion = "Version" + entry.m_value.Substring(0, 2);
-                    }
-                }
-
+                m_currentVersion = version;
             }
-            return m_currentVersion;
+            return version ?? m_currentVersion;
         }
     }
 }

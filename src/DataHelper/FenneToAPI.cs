@@ -27,9 +27,7 @@ namespace SupportCollector.DataHelper
         {
             get
             {
-                // A COMException or unexpected exception costs one of two attempts.
-                // UnauthorizedAccessException does not count against the limit, so it is retried
-                // until creation succeeds or another error uses up the attempts.
+                // Any exception costs one of two attempts.
                 const int retryCountCom = 2;
                 int numRetries = retryCountCom;
                 do
@@ -52,7 +50,7 @@ namespace SupportCollector.DataHelper
                     {
                         m_api = null;
                         Logger.WriteError(String.Format("{0} : Error creating FenneTo API ({1})", ToString(), e.ToString()));
-
+                        --numRetries;
                     }
                     catch (COMException e)
                     {

@@ -100,7 +100,7 @@ namespace SupportCollector.DataHelper
                             {
                                 // DWORD values are stored as hex text, for example "1a" becomes
                                 // 26. int.Parse throws on non-hex text, and values above
-                                // 0x7FFFFFFF overflow int.
+                                // 0x7FFFFFFF turn negative, so the value is written unsigned.
                                 int val = int.Parse(p_registryEntry.m_value, System.Globalization.NumberStyles.HexNumber);
                                 if (p_registryEntry.m_name == "LicenseType")
                                 {
@@ -108,7 +108,7 @@ namespace SupportCollector.DataHelper
                                 }
                                 else
                                 {
-                                    value = val.ToString();
+                                    value = ((uint)val).ToString();
                                 }
                             }
                             m_importantData.Add(entry, value);

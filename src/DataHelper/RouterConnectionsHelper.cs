@@ -54,7 +54,7 @@ namespace SupportCollector.DataHelper
         }
 
         /// <summary>
-        /// Returns on the first matching line, so each call adds at most one router. The key is the
+        /// Keeps the last matching line, so each call adds at most one router. The key is the
         /// zero-based line number, so keys from different files can collide and
         /// SortedDictionary.Add would throw on a duplicate.
         /// </summary>
@@ -66,6 +66,7 @@ namespace SupportCollector.DataHelper
                 StreamReader logFile = new StreamReader(appData);
                 String sLine = "";
                 int i = 0;
+                int last = -1;
                 while ((sLine = logFile.ReadLine()) != null)
                 {
                     // IP address of the server is logged as
@@ -82,16 +83,15 @@ namespace SupportCollector.DataHelper
                             foreach (string logMessagePart in logMessageParts)
                             {
                                 // The dot is not escaped, so it matches any character, and Match
-                                // finds the pattern anywhere in the token, so a ":5938" port
-                                // suffix stays in the stored name.
+                                // finds the pattern anywhere in the token; a ":5938" port suffix
+                                // is cut off the stored name. A later line replaces an earlier
+                                // one, so the last router used is kept.
                                 Regex regex = new Regex("server\\d+.fenneto.com");
                                 if (regex.Match(logMessagePart).Success)
                                 {
-                                    routers.Add(i, logMessagePart);
-                                    numberOfRouters++;
-                                    // The early return skips logFile.Close, leaving the reader
-                                    // open until it is finalized.
-                                    return numberOfRouters;
+                                    routers.Remove(last);
+                                    last = i;
+                                    routers.Add(i, logMessagePart.Split(':')[0]);
                                 }
                             }
                         }
@@ -99,6 +99,10 @@ namespace SupportCollector.DataHelper
                     i++;
                 }
                 logFile.Close();
+                if (last >= 0)
+                {
+                    numberOfRouters++;
+                }
             }
             return numberOfRouters;
         }
@@ -116,6 +120,7 @@ namespace SupportCollector.DataHelper
                 StreamReader logFile = new StreamReader(appData);
                 String sLine = "";
                 int i = 0;
+                int last = -1;
                 while ((sLine = logFile.ReadLine()) != null)
                 {
                     if (sLine.Contains("KeepAliveSessionOutgoing::ConnectSuccessHandler():") && sLine.Contains("KeepAliveConnect to "))
@@ -126,15 +131,19 @@ namespace SupportCollector.DataHelper
                             Regex regex = new Regex("server\\d+.fenneto.com");
                             if (regex.Match(logMessagePart).Success)
                             {
+                                routers.Remove(last);
+                                last = i;
                                 routers.Add(i, logMessagePart);
-                                numberOfRouters++;
-                                return numberOfRouters;
                             }
                         }
                     }
                     i++;
                 }
                 logFile.Close();
+                if (last >= 0)
+                {
+                    numberOfRouters++;
+                }
             }
             return numberOfRouters;
         }
@@ -220,6 +229,7 @@ namespace SupportCollector.DataHelper
                     Logger.WriteError(String.Format("{0}: collectNslookupData :: Process did not exit on time, was killed forcefully", ToString()));
                     tracert.Kill();
                 }
+                tracert.Close();
             }
             catch (Exception ex)
             {
@@ -257,6 +267,7 @@ namespace SupportCollector.DataHelper
                 {
                     returnValue += line + "\r\n";
                 }
+                ping.Close();
             }
 
             return returnValue;
@@ -303,11 +314,9 @@ namespace SupportCollector.DataHelper
                             line = line.Remove(0, 8);
                         line = line.Trim();
 
-                        // Assigning this field here means g_LastRouterNslookup is set after any
-                        // parsed answer, even when the lookup came from the AppData list.
-                        g_LastRouterNslookup = g_tmpFilePath + "\\" + dictionary.Key.ToString() + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\" + filename;
+                        String nslookupFile = g_tmpFilePath + "\\" + dictionary.Key.ToString() + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\" + filename;
 
-                        using (TextWriter tr = new StreamWriter(g_LastRouterNslookup, true))
+                        using (TextWriter tr = new StreamWriter(nslookupFile, true))
                         {
                             tr.WriteLine(line);
                         }
@@ -334,6 +343,7 @@ namespace SupportCollector.DataHelper
                     Logger.WriteError(String.Format("{0}: NsLookUpServerFromLogFile::Process did not exit on time, was killed forcefully", ToString()));
                     nslookup.Kill();
                 }
+                nslookup.Close();
 
             }
             catch (Exception ex)

@@ -135,6 +135,7 @@ namespace SupportCollector.Tests
                 Key(Registry.LocalMachine, addIns + "FenneTo.MeetingAddin64", "FriendlyName", "FenneTo Meeting Add-In (64)");
                 Key(Registry.LocalMachine, addIns + "Other.Addin", "FriendlyName", "Other Add-In", "LoadBehavior", 16);
                 Files(Path.Combine(m_host, "Windows"), "Mini0101.dmp", "dump");
+                Files(Path.Combine(s_appData, "FenneTo"), "FenneTo15.mdmp", "dump");
                 Key(Registry.ClassesRoot, "FenneTo.Application");
                 FenneToCollector collector = new FenneToCollector(false, "null", Controller.m_tempPathData);
 
@@ -161,7 +162,10 @@ namespace SupportCollector.Tests
                 string install = SeedProduct("Blizz", "Blizz", "AccessToken");
                 Key(Registry.CurrentUser, @"SOFTWARE\Blizz\MachineFallback", "UserSetting", "fallback");
                 Key(Registry.ClassesRoot, "Blizz.Application");
-                Files(Path.Combine(s_appData, "Blizz"), "Connections.txt", c_router);
+                Files(Path.Combine(s_appData, "Blizz"), "Connections.txt", c_router, "Blizz14_0054F553.mdmp", "dump");
+                // TEMP holds no Blizz folder, TMP does.
+                Environment.SetEnvironmentVariable("TEMP", m_host);
+                Files(Path.Combine(m_host, "Temp", "Blizz"), "Blizz.ini", "[Temp]");
                 BlizzCollector collector = new BlizzCollector(false, null, Controller.m_tempPathData);
 
                 collector.StartCollecting();
@@ -171,7 +175,24 @@ namespace SupportCollector.Tests
                 Assert.Equal(new[] { "", @"[HKEY_CURRENT_USER\software\blizz\machinefallback]", "\"UserSetting\"=\"fallback\"" }, File.ReadAllLines(data.regFiles[0]).Skip(9));
                 Assert.Equal("POWERSHELL API TEST=Test failed|INTEROP API TEST=Test success", Results(model));
                 Assert.Equal(Data("Appdata", "Blizz", "Connections.txt"), Norm(model.m_tvPrograms["Blizz"]["Connections"].logFilesInAppdata.Single()));
+                Assert.Equal(Data("Blizz_Version14", "Appdata", "Blizz14_0054F553.mdmp"), Norm(model.m_tvPrograms["Blizz"]["Version14"].logFilesInAppdata.Single()));
+                Assert.True(File.Exists(Data("Blizz_Version15", "TMPData", "Version15", "Blizz.ini")));
             });
+        }
+
+        [Fact]
+        public void BlizzTempLogsOfTheServerProgramAreFiledUnderServer()
+        {
+            BlizzCollector collector = new BlizzCollector(false, null, Controller.m_tempPathData);
+            Programs programs = ((FenneToCollectorModel)collector.GetCollectedData()).m_tvPrograms;
+            programs.Add("Blizz", new Dictionary<string, FenneToData>());
+            programs.Add("Server", new Dictionary<string, FenneToData>());
+            string log = Data("Server_Version15", "TMPData", "Version15", "Server.log");
+            ((List<string>)typeof(BlizzCollector).GetField("m_tempData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(collector)).Add(log);
+
+            collector.AddTempDataToVersion();
+
+            Assert.Equal(new[] { log }, programs["Server"]["Version15"].installLogs);
         }
 
         [Fact]
@@ -218,13 +239,14 @@ namespace SupportCollector.Tests
                 K("Fenneto3", V("Version", "3.6")),
                 K("Fenneto", V("Version", "15.2.3"), V("InstallationDirectory", "/opt/FenneTo"), K("Version9", V("Version", "9.0")), K("Version14", V("Version", "14.1"))),
                 K("FenneTo Manager", K("Version8", V("Path", "/opt/Manager")), K("Server", K("Version12", V("Version", "12.0")))),
+                K("OEM", V("Version", "14.0.1")),
             };
 
             typeof(FenneToCollector).GetMethod("ReadProgramsFromRegistryData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(collector, new object[] { registry });
 
             // Version<digit>... subkeys are versions of their own, the program's values the current version; Server becomes a program.
             Programs programs = ((FenneToCollectorModel)collector.GetCollectedData()).m_tvPrograms;
-            Assert.Equal("Fenneto:Version3,Version9,Version14,Version15|FenneTo Manager:Version8|Server:Version12",
+            Assert.Equal("Fenneto:Version3,Version9,Version14,Version15|FenneTo Manager:Version8|Server:Version12|OEM:Version14",
                 string.Join("|", programs.Select(p => p.Key + ":" + string.Join(",", p.Value.Keys))));
             Assert.Equal("3.6|9.0|14.1|15.2.3", string.Join("|", programs["Fenneto"].Values.Select(d => d.importantData["Version"])));
             Assert.Equal("/opt/FenneTo", programs["Fenneto"]["Version15"].m_InstallDir);
@@ -278,13 +300,13 @@ namespace SupportCollector.Tests
         }
 
         [Fact]
-        public void RouterLinesGiveTheFirstSessionRouterOfTheNewestVersionsLogs()
+        public void RouterLinesGiveTheLastSessionRouterOfTheNewestVersionsLogs()
         {
             Seeded(() =>
             {
                 Files(m_host, "a.log", "CommandHandlerRouting::Other(): server7.fenneto.com\n"
-                        + "CommandHandlerRouting::CreateActiveSession(): outgoing session to 12345678-b9a4eb89-server1.fenneto.com:5938, id 1\n"
                         + c_router + "\n"
+                        + "CommandHandlerRouting::CreateActiveSession(): outgoing session to 12345678-b9a4eb89-server1.fenneto.com:5938, id 1\n"
                         + "KeepAliveSessionOutgoing::ConnectSuccessHandler(): sKeepAliveKeepAliveConnect to server479.fenneto.com\n",
                     "Connections.txt", c_router, "old.log", c_router.Replace("331", "14"));
                 FenneToData newest = new FenneToData { m_version = "Version15" };
@@ -298,8 +320,8 @@ namespace SupportCollector.Tests
 
                 string log = LogOf(() => { helper.LastRouterConnections(); helper.LastKeepAliveRouters(); });
 
-                // Only session lines of .log files of the newest version count, the first one per file, with the port.
-                Assert.Equal(new[] { "12345678-b9a4eb89-server1.fenneto.com:5938", "server479.fenneto.com" },
+                // Only session lines of .log files of the newest version count, the last one per file, without the port.
+                Assert.Equal(new[] { "12345678-b9a4eb89-server1.fenneto.com", "server479.fenneto.com" },
                     log.Split('\n').Where(line => line.Contains("collect nslookup.exe information from Address: ")).Select(line => line.Trim().Split(' ').Last()));
                 Assert.Equal(Data("Fenneto_Version15", "LastRouter.txt"), Norm(newest.m_LastRouterConnections));
                 Assert.Equal(Data("Fenneto_Version15", "LastRouterKeepAlive.txt"), Norm(newest.m_LastRouterConnectionsKeepAlive));
