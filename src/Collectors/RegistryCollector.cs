@@ -78,9 +78,11 @@ namespace SupportCollector.Collectors
                             if (subKey != null)
                             {
                                 RegKey tvRegistry = ReadRegistry(subKey, programName);
+                                subKey.Close();
                                 m_AllTVRegistryData.Add(tvRegistry);
                                 Logger.WriteInfo(String.Format("{0}: Collected RegKey {1} with {2} subkeys", this.ToString(), tvRegistry.ToString(), tvRegistry.m_subKeys.Count));
                             }
+                            regKey.Close();
                         }
                     }
 
@@ -88,19 +90,24 @@ namespace SupportCollector.Collectors
                     foreach (String path in m_registrySearchPathsCurrentUser)
                     {
                         Logger.WriteInfo(String.Format("{0}: Collect CurrentUser Registrydata in '{1}' for {2}", this.ToString(), path, programName));
-                        // Throws when the path is missing under the current user, unlike the local
-                        // machine branch which checks for null.
-                        RegistryKey regKey = Registry.CurrentUser.OpenSubKey(path).OpenSubKey(programName);
-                        if (programName == "Blizz")
+                        RegistryKey pathKey = Registry.CurrentUser.OpenSubKey(path);
+                        RegistryKey regKey = pathKey == null ? null : pathKey.OpenSubKey(programName);
+                        if (programName == "Blizz" && regKey != null)
                         {
-                            // For this program only its MachineFallback subkey is read, and the
-                            // lookup throws if the program key itself is missing.
-                            regKey = Registry.CurrentUser.OpenSubKey(path).OpenSubKey(programName).OpenSubKey("MachineFallback");
+                            // For this program only its MachineFallback subkey is read.
+                            RegistryKey programKey = regKey;
+                            regKey = programKey.OpenSubKey("MachineFallback");
+                            programKey.Close();
+                        }
+                        if (pathKey != null)
+                        {
+                            pathKey.Close();
                         }
 
                         if (regKey != null)
                         {
                             RegKey tvRegistry = ReadRegistry(regKey, programName);
+                            regKey.Close();
                             m_AllTVRegistryData.Add(tvRegistry);
                             Logger.WriteInfo(String.Format("{0}: Collected RegKey {1} with {2} subkeys", this.ToString(), tvRegistry.ToString(), tvRegistry.m_subKeys.Count));
                         }
@@ -115,7 +122,7 @@ namespace SupportCollector.Collectors
         }
 
         /// <summary>
-        /// Recurses through every subkey with no depth limit; keys opened here are never closed.
+        /// Recurses through every subkey with no depth limit; the subkeys it opens are closed again.
         /// </summary>
         private RegKey ReadRegistry(RegistryKey p_regKey, String p_subKeyName)
         {
@@ -141,8 +148,11 @@ namespace SupportCollector.Collectors
 
             foreach (String subKeyName in p_regKey.GetSubKeyNames())
             {
-                RegKey subKey = ReadRegistry(p_regKey.OpenSubKey(subKeyName), subKeyName);
-                key.AddEntry(subKey);
+                using (RegistryKey regSubKey = p_regKey.OpenSubKey(subKeyName))
+                {
+                    RegKey subKey = ReadRegistry(regSubKey, subKeyName);
+                    key.AddEntry(subKey);
+                }
             }
 
             return key;
@@ -167,11 +177,8 @@ namespace SupportCollector.Collectors
                     if (isFirst){ isFirst = false;}
                     else{value += ",";}
 
-                    // Pads single-digit bytes so each byte prints as two hex digits, e.g. {1, 171}
-                    // becomes "01,ab".
-                    if (i <= 0x9){value += "0";}
-
-                    value += i.ToString("x");
+                    // Each byte prints as two hex digits, e.g. {1, 171} becomes "01,ab".
+                    value += i.ToString("x2");
                 }
                 p_type = RegKeyType.REG_BINARY;
                 p_value = value;
@@ -189,11 +196,9 @@ namespace SupportCollector.Collectors
                 {
                     foreach (char c in multiStringValue)
                     {
-                        // Each character becomes its UTF-16 low byte followed by 00, and each
-                        // string ends with a 00,00 terminator; hex is upper case and not padded,
-                        // so characters above 0xFF or below 0x10 do not fit this layout.
-                        value += String.Format("{0:X}", (int)c);
-                        value += ",00,";
+                        // Each character becomes its two UTF-16 bytes, low byte first, and each
+                        // string ends with a 00,00 terminator.
+                        value += String.Format("{0:x2},{1:x2},", c & 0xFF, c >> 8);
                     }
                     value += "00,00,";
                 }

@@ -58,9 +58,9 @@ namespace SupportCollector.DataHelper {
       }
 
       /// <summary>
-      /// Any type not matched below returns an empty string, which still becomes a blank line. The
-      /// value text is inserted as is, so DWORD, hex and hex(7) values must already be in export
-      /// format.
+      /// Any type not matched below returns an empty string, which still becomes a blank line. String
+      /// values get backslash and quote escaped; DWORD, hex and hex(7) value text is inserted as is, so
+      /// it must already be in export format.
       /// </summary>
       private string FormatValueType( IReg p_regValue ) {
          string t_type = "";
@@ -69,7 +69,7 @@ namespace SupportCollector.DataHelper {
          } else if ( p_regValue.m_type == RegKeyType.REG_BINARY ) {
             t_type = string.Format( "\"{0}\"={1}:{2}", p_regValue.m_name, "hex", p_regValue.m_value );
          } else if ( p_regValue.m_type == RegKeyType.REG_SZ ) {
-            t_type = string.Format( "\"{0}\"=\"{1}\"", p_regValue.m_name, p_regValue.m_value );
+            t_type = string.Format( "\"{0}\"=\"{1}\"", p_regValue.m_name, p_regValue.m_value.Replace( "\\", "\\\\" ).Replace( "\"", "\\\"" ) );
          } else if ( p_regValue.m_type == RegKeyType.REG_MULTI_SZ ) {
             t_type = string.Format( "\"{0}\"={1}:{2}", p_regValue.m_name, "hex(7)", p_regValue.m_value );
          }

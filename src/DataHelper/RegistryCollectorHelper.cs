@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SupportCollector.DataHelper;
 using Microsoft.Win32;
 using System.IO;
+using System.Text;
 
 
 namespace SupportCollector.DataHelper
@@ -62,18 +63,17 @@ namespace SupportCollector.DataHelper
                 catch (Exception e)
                 {
                     Logger.WriteError(String.Format("{0}: Could not open Registry Key {1} ({2})", this.ToString(), registryPath, e.Message));                   
-                    // Returns rather than continues, so one unopenable key skips every key after
-                    // it.
-                    return;
+                    continue;
                 }
 
                 if (baseKey == null)
                 {
                     Logger.WriteInfo(String.Format("{0}: Could not open Registry Key {1}", this.ToString(), registryPath));
-                    return;
+                    continue;
                 }
 
                 AddSubKeysRecursivly(key.m_baseHive, baseKey);
+                baseKey.Close();
             }
         }
 
@@ -86,8 +86,10 @@ namespace SupportCollector.DataHelper
                 // Added keys are values only in the next pass; each expanded key adds its whole
                 // subtree to m_data.registry.
                 m_data.registry.Add(subKey);
-                RegistryKey regSubKey = key.OpenSubKey(subKeyName);
-                AddSubKeysRecursivly(baseHive, regSubKey);
+                using (RegistryKey regSubKey = key.OpenSubKey(subKeyName))
+                {
+                    AddSubKeysRecursivly(baseHive, regSubKey);
+                }
             }
         }
 
@@ -96,16 +98,32 @@ namespace SupportCollector.DataHelper
             foreach (IReg key in m_data.registry)
             {
                 string registryPath = Path.Combine(key.m_path, key.m_name);
-                // Throws if a key listed earlier has since been removed, since baseKey is not
-                // checked for null.
                 RegistryKey baseKey = key.m_baseHive.OpenSubKey(registryPath);
+                if (baseKey == null)
+                {
+                    continue;
+                }
                 foreach (string valueName in baseKey.GetValueNames())
                 {
-                    // Values are stored with ToString, so binary and multi-string values appear as
-                    // their type names rather than contents, and no blacklist is applied here.
-                    RegValue value = new RegValue(valueName, baseKey.GetValue(valueName).ToString(), ConvertRegistryKind(baseKey.GetValueKind(valueName)));
+                    // Values are stored in export form: DWORDs in hex, binary and multi-string values
+                    // as their comma-separated bytes; no blacklist is applied here.
+                    object data = baseKey.GetValue(valueName);
+                    if (data is int)
+                    {
+                        data = ((int)data).ToString("x");
+                    }
+                    else if (data is byte[])
+                    {
+                        data = BitConverter.ToString((byte[])data).Replace('-', ',').ToLower();
+                    }
+                    else if (data is string[])
+                    {
+                        data = BitConverter.ToString(Encoding.Unicode.GetBytes(String.Join("\0", (string[])data) + "\0\0")).Replace('-', ',').ToLower();
+                    }
+                    RegValue value = new RegValue(valueName, data.ToString(), ConvertRegistryKind(baseKey.GetValueKind(valueName)));
                     m_collectedData.registry.Add(value);
                 }
+                baseKey.Close();
             }
         }
 

@@ -303,5 +303,29 @@ namespace SupportCollector.Tests
                 Cleanup(root);
             }
         }
+
+        [Fact]
+        public void RegistryHelperSkipsAMissingKeyAndExpandsTheKeysAfterIt()
+        {
+            string root = Prepare();
+            try
+            {
+                SeedKey(@"Subtree\Jobs", "Middle", "m");
+
+                RegistryCollectorHelper helper = new RegistryCollectorHelper(new DataToCollect
+                {
+                    program = "Subtree",
+                    outputDirectory = Path.Combine(root, "reg"),
+                    registry = new List<IReg> { new RegKey("Missing", c_key) { m_baseHive = Registry.LocalMachine }, new RegKey("Subtree", c_key) { m_baseHive = Registry.LocalMachine } }
+                });
+                helper.CollectRegistry();
+
+                Assert.Contains("\"Middle\"=\"m\"", File.ReadAllText(helper.GetCollectedData().registryFile));
+            }
+            finally
+            {
+                Cleanup(root);
+            }
+        }
     }
 }

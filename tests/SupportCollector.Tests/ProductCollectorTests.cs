@@ -272,6 +272,21 @@ namespace SupportCollector.Tests
         }
 
         [Fact]
+        public void MissingCurrentUserKeysDoNotStopTheRegistrySearch()
+        {
+            Seeded(() =>
+            {
+                Key(Registry.CurrentUser, "SOFTWARE");
+                Key(Registry.LocalMachine, @"SOFTWARE\Wow6432Node\FenneTo", "Plain", "text");
+                RegistryCollector reg = new RegistryCollector(new[] { @"SOFTWARE\Wow6432Node" }, new[] { "SOFTWARE", "NoSuchPath" }, new[] { "Blizz", "Fenneto" });
+
+                reg.StartCollecting();
+
+                Assert.Single(((RegistryCollectorModel)reg.GetCollectedData()).m_AllTVRegistryData);
+            });
+        }
+
+        [Fact]
         public void LogMoverMovesTheFileAndItsEntryToTheOtherVersionAndLogsAFailure()
         {
             Seeded(() =>
