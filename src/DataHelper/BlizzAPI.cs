@@ -27,8 +27,7 @@ namespace SupportCollector.DataHelper
         {
             get
             {
-                // The same retry rule as FenneToAPI: a COMException or unexpected exception costs
-                // one of two attempts, an UnauthorizedAccessException does not.
+                // The same retry rule as FenneToAPI: any exception costs one of two attempts.
                 const int retryCountCom = 2;
                 int numRetries = retryCountCom;
                 do
@@ -51,6 +50,7 @@ namespace SupportCollector.DataHelper
                     {
                         m_api = null;
                         Logger.WriteError(String.Format("{0} : Error creating Blizz API ({1})", ToString(), e.ToString()));
+                        --numRetries;
                     }
                     catch (COMException e)
                     {
