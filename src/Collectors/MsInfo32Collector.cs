@@ -68,37 +68,41 @@ namespace SupportCollector.Collectors
                     if (GetMsinfo32Path(ref strMsInfo))
                     {
                         Logger.WriteInfo(String.Format("\"{0}\"", strMsInfo) + " /" + parameter + " " + String.Format("\"{0}\"", savepath));
-                        Process process = new Process();
-                        process.StartInfo.FileName = String.Format("\"{0}\"", strMsInfo);
-                        process.StartInfo.Arguments = "/" + parameter + " " + String.Format("\"{0}\"", savepath);
-                        process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                        process.Start();
-                        process.WaitForExit(PROCESS_EXIT_TIMEOUT);
-                        if (!process.HasExited)
+                        using (Process process = new Process())
                         {
-                            Logger.WriteError(String.Format("{0}: MSInfo32Collector:: Process did not exit on time, was killed forcefully", this.ToString()));
-                            // Kill is not followed by a wait, so reading ExitCode next can throw;
-                            // the outer catch then logs it.
-                            process.Kill();
+                            process.StartInfo.FileName = String.Format("\"{0}\"", strMsInfo);
+                            process.StartInfo.Arguments = "/" + parameter + " " + String.Format("\"{0}\"", savepath);
+                            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                            process.Start();
+                            process.WaitForExit(PROCESS_EXIT_TIMEOUT);
+                            if (!process.HasExited)
+                            {
+                                Logger.WriteError(String.Format("{0}: MSInfo32Collector:: Process did not exit on time, was killed forcefully", this.ToString()));
+                                // Kill is not followed by a wait, so reading ExitCode next can throw;
+                                // the outer catch then logs it.
+                                process.Kill();
+                            }
+                            Logger.WriteInfo(String.Format("{0}: Collected MSInfo32 to {1}. Process exit code {2}", this.ToString(), savepath, process.ExitCode));
                         }
-                        Logger.WriteInfo(String.Format("{0}: Collected MSInfo32 to {1}. Process exit code {2}", this.ToString(), savepath, process.ExitCode));
                     }
                 }
                 else
                 {
                     Logger.WriteInfo(String.Format("{0}: collect msinfo32.exe information", this.ToString()));
-                    Process collectMsinfo32 = new Process();
-                    collectMsinfo32.StartInfo.FileName = "msinfo32.exe";
-                    collectMsinfo32.StartInfo.Arguments = "/" + parameter + " " + String.Format("\"{0}\"", savepath);
-                    collectMsinfo32.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    collectMsinfo32.Start();
-                    collectMsinfo32.WaitForExit(PROCESS_EXIT_TIMEOUT);
-                    if (!collectMsinfo32.HasExited)
+                    using (Process collectMsinfo32 = new Process())
                     {
-                        Logger.WriteError(String.Format("{0}: MSInfo32Collector:: Process did not exit on time, was killed forcefully", this.ToString()));
-                        collectMsinfo32.Kill();
+                        collectMsinfo32.StartInfo.FileName = "msinfo32.exe";
+                        collectMsinfo32.StartInfo.Arguments = "/" + parameter + " " + String.Format("\"{0}\"", savepath);
+                        collectMsinfo32.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                        collectMsinfo32.Start();
+                        collectMsinfo32.WaitForExit(PROCESS_EXIT_TIMEOUT);
+                        if (!collectMsinfo32.HasExited)
+                        {
+                            Logger.WriteError(String.Format("{0}: MSInfo32Collector:: Process did not exit on time, was killed forcefully", this.ToString()));
+                            collectMsinfo32.Kill();
+                        }
+                        Logger.WriteInfo(String.Format("{0}: Collected MSInfo32 to {1}. Process exit code {2}", this.ToString(), savepath, collectMsinfo32.ExitCode));
                     }
-                    Logger.WriteInfo(String.Format("{0}: Collected MSInfo32 to {1}. Process exit code {2}", this.ToString(), savepath, collectMsinfo32.ExitCode));
                 }
                 // A killed or failed run is detected only by the missing output file.
                 if (!File.Exists(savepath))
@@ -129,7 +133,10 @@ namespace SupportCollector.Collectors
             {
                 registryKey = registryKey.OpenSubKey(@"Software\Microsoft\Shared Tools\MSInfo");
                 if (registryKey != null)
+                {
                     objValue = registryKey.GetValue("Path");
+                    registryKey.Close();
+                }
 
                 //Older Windows versions? (WIN95, WIN98, WINNT)
                 if (objValue == null)
@@ -138,6 +145,7 @@ namespace SupportCollector.Collectors
                     if (registryKey != null)
                     {
                         objValue = registryKey.GetValue("MSInfo");
+                        registryKey.Close();
                         if (objValue != null)
                         {
                             strPath = Path.Combine(objValue.ToString(), @"MSInfo32.exe");

@@ -419,6 +419,7 @@ namespace SupportCollector.Collectors
                     saveLoggerErrorData("NetworkCollector: collectTracertDataIPv4 ( " + adress + " ) : Process did not exit on time, was killed forcefully");
                     process.Kill();
                 }
+                process.Dispose();
 
             }
             catch (Exception ex)
@@ -468,6 +469,8 @@ namespace SupportCollector.Collectors
                 {
                     rValue += output + "\r\n";
                 }
+                process.WaitForExit();
+                process.Dispose();
             }
 
             return rValue;
@@ -685,6 +688,7 @@ namespace SupportCollector.Collectors
                     writeNslookup.WriteLine("--------------------------------------------------------------------------");
                     writeNslookup.WriteLine();
                 }
+                process.Dispose();
             }
             catch (Exception ex)
             {

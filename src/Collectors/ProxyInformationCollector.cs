@@ -161,9 +161,9 @@ namespace SupportCollector.Collectors
             //Check if proxy is enabled
             var ie_key_name = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
             var ie_key = Registry.CurrentUser.OpenSubKey(ie_key_name);
-            // The cast throws if ProxyEnable is absent or not a DWORD; any value other than 1 is
-            // reported as proxy disabled.
-            if ((int)ie_key.GetValue("ProxyEnable") != 1)
+            // A missing key or ProxyEnable value, or any value other than 1, is reported as proxy
+            // disabled.
+            if (ie_key == null || !Equals(ie_key.GetValue("ProxyEnable"), 1))
             {
                 ie_proxy_data.setSocksVersion(4);
                 ie_proxy_data.setProxyDictionary(ie_proxy_Dictionary);
@@ -215,9 +215,9 @@ namespace SupportCollector.Collectors
                 {
                     //Loop trough all proxies
                     var split = proxyOverrideValue.Split(new[] { ';' });
-                    String protocol = null;
                     for (int i = 0; i < split.Length; i++)
                     {
+                        String protocol = null;
                         // "https" must be tested before "http" because every "https" entry also
                         // starts with "http".
                         if (split[i].StartsWith("https"))
@@ -236,10 +236,12 @@ namespace SupportCollector.Collectors
                         {
                             protocol = "SOCKS";
                         }
-                        // An entry with no recognised prefix keeps the previous protocol, which
-                        // makes Add throw on the duplicate key, or on a null key for the first
-                        // entry; an entry without "=" fails on index 1.
-                        ie_proxy_Dictionary.Add(protocol, split[i].Split(new[] { '=' })[1]);
+                        // An entry with no recognised prefix or without "=", such as the empty
+                        // entry after a trailing semicolon, is skipped.
+                        if (protocol != null && split[i].Contains("="))
+                        {
+                            ie_proxy_Dictionary.Add(protocol, split[i].Split(new[] { '=' })[1]);
+                        }
                     }
                 }
             }
@@ -457,9 +459,9 @@ namespace SupportCollector.Collectors
                     if (line.ToLowerInvariant().Trim().StartsWith("default"))
                     {
                         Logger.WriteInfo(this.ToString() + ": Found Firefox profile marked as Default");
-                        // Uses the text after "=" of the previous line; if that line has no "=",
-                        // indexing fails and the exception reaches StartCollecting.
-                        return Path.Combine(path, currentName.Split(new[] { '=' })[1].Replace('/', '\\')) ;
+                        // Uses the text after "=" of the previous line, the profile's path; right
+                        // after a section header, as in an install section, this line holds the path.
+                        return Path.Combine(path, (currentName.Contains("=") ? currentName : line).Split(new[] { '=' })[1].Replace('/', '\\')) ;
                     }
                     
                     //Valid for windows < Vista
@@ -525,12 +527,11 @@ namespace SupportCollector.Collectors
             {
                 Logger.WriteInfo(this.ToString() + " Connect to: " + domainName);
                 output += " Connect with IPV4 to " + domainName + "\r\n";
-                // Without an explicit Close or Dispose the socket stays open until it is
-                // finalised.
-                Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-
-                // Connect to host over port 80
-                sock.Connect(domainName, 80);
+                using (Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    // Connect to host over port 80
+                    sock.Connect(domainName, 80);
+                }
 
                 output += " Succesfully connected\r\n";
 
@@ -563,10 +564,11 @@ namespace SupportCollector.Collectors
                 output += " Connect with IPV6 to: " + domainName + "\r\n";
                 // Fails on hosts with no IPv6 address or machines without IPv6, which is recorded
                 // as an error line instead of stopping the remaining hosts.
-                Socket sock = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
-
-                // Connect to host over port 80
-                sock.Connect(domainName, 80);
+                using (Socket sock = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    // Connect to host over port 80
+                    sock.Connect(domainName, 80);
+                }
                 output += " Succesfully connected\r\n";
                 IPHostEntry hostEntry = Dns.GetHostEntry(domainName);
                 foreach (IPAddress address in hostEntry.AddressList)

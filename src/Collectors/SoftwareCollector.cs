@@ -85,6 +85,7 @@ namespace SupportCollector.Collectors
                                 {
                                     name = (String)key.GetValue("QuitDisplayName");
                                 }
+                                key.Close();
                                 String version = (String)val;
                                 // A missing DisplayVersion becomes "-" so every stored entry has a
                                 // non-null version for the text file.
@@ -112,6 +113,7 @@ namespace SupportCollector.Collectors
                             }
                         }
                     }
+                    rk.Close();
                 }
 
                 Logger.WriteInfo(String.Format("{0}: collect 64-bit Software", this.ToString()));
@@ -144,6 +146,7 @@ namespace SupportCollector.Collectors
                                 {
                                     name = (String)key.GetValue("QuitDisplayName");
                                 }
+                                key.Close();
                                 String version = (String)val;
                                 if (version == null)
                                 {
@@ -165,6 +168,7 @@ namespace SupportCollector.Collectors
                             }
                         }
                     }
+                    rk.Close();
                 }
 
                 //reassign to match the user's normal expectations

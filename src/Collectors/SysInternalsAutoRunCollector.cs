@@ -24,6 +24,7 @@ namespace SupportCollector.Collectors
 
         private const string autoRunS = "autoruns.exe";
         private const string sysInternalsZIP = "SysInternalsSuite.zip";
+        private const int PROCESS_EXIT_TIMEOUT = 3 * 60 * 1000; // 3 minutes in ms
         private readonly string internalsDropPath = AppDomain.CurrentDomain.BaseDirectory;
         private readonly string autoRunDumpLocation;
 
@@ -101,14 +102,13 @@ namespace SupportCollector.Collectors
                 p.StartInfo.Arguments = "-accepteula  -a \"" + autoRunDumpLocation + @"\Autoruns.arn" + "\"";
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
-                // Standard output is redirected but never read, so a process writing a lot of
-                // output could fill the pipe and stall.
+                // Standard output is redirected and drained in the background, so a process
+                // writing a lot of output cannot fill the pipe and stall.
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 p.Start();
-                // WaitForExit without a timeout waits indefinitely, so after it returns HasExited
-                // is already true and the kill branch below does not run.
-                p.WaitForExit();
+                p.BeginOutputReadLine();
+                p.WaitForExit(PROCESS_EXIT_TIMEOUT);
 
                 if (!p.HasExited)
                 {
@@ -118,6 +118,7 @@ namespace SupportCollector.Collectors
                 // This is logged whenever the process exits without throwing; it does not check
                 // that the file actually exists.
                 Logger.WriteInfo(this.ToString() + ": Autoruns.arn file has been created");
+                p.Dispose();
             }
             catch (Exception ex)
             {

@@ -111,11 +111,11 @@ namespace SupportCollector.Collectors
                                     string datetime = info[entry.Value].ToString();
                                     // WMI datetime looks like "yyyyMMddHHmmss.ffffff+UUU" with the
                                     // UTC offset in minutes; e.g. "20200101120000.000000+060"
-                                    // gives offset 1 and sign "+", position 21 being the sign
-                                    // character.
+                                    // gives offset 1 and sign "+", and "+330" gives 5:30, position
+                                    // 21 being the sign character.
                                     string[] dt_split = datetime.Split(new char[] { '+', '-' }, 3);
-                                    int offset = int.Parse(dt_split[1]) / 60;
-                                    string utcOffset = offset.ToString();
+                                    int offset = int.Parse(dt_split[1]);
+                                    string utcOffset = (offset / 60).ToString() + (offset % 60 == 0 ? "" : ":" + (offset % 60).ToString("00"));
                                     string sign = datetime.Substring(21, 1);
                                     DateTime dt;
                                     dt = new DateTime();

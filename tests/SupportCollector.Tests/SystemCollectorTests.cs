@@ -121,7 +121,7 @@ namespace SupportCollector.Tests
             SystemInformationCollectorModel model = (SystemInformationCollectorModel)Run(new SystemInformationCollector(Controller.m_tempPathData));
 
             Assert.Equal(Environment.MachineName, model.m_OSInformations["ComputerName"]);
-            Assert.Matches("^\\d\\d:\\d\\d:\\d\\d \\d\\d-\\d\\d-\\d{4} \\(UTC[+-]\\d+\\)$", model.m_OSInformations["LocaleDateTime"]);
+            Assert.Matches("^\\d\\d:\\d\\d:\\d\\d \\d\\d-\\d\\d-\\d{4} \\(UTC[+-]\\d+(:\\d\\d)?\\)$", model.m_OSInformations["LocaleDateTime"]);
             Assert.True(model.m_OSInformations.ContainsKey("OS") && model.m_OSInformations.ContainsKey("Language"));
             Assert.NotEmpty(model.m_services.service);
             Assert.Contains("<th>HotFixID</th>", File.ReadAllText(model.m_hotfixDumpPath));
@@ -210,6 +210,41 @@ namespace SupportCollector.Tests
                 Assert.Equal("SOCKS=sk, port 1080", Flat(data.getProxyDictionary()));
                 Assert.True(data.getSocksVersion() == 4 && data.getRemoteDNS() == null && data.getLocalAdressProxy());
                 Assert.Equal(new[] { "lan", " .corp" }, data.getProxyFreeURL());
+            });
+        }
+
+        [Fact]
+        public void WindowsProxyWithoutProxyEnableIsReadAsDisabled()
+        {
+            WithProxySeeds(() =>
+            {
+                SetIe(1, "proxy:3128", "<local>");
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(IeKey)) key.DeleteValue("ProxyEnable");
+                Assert.False(((ProxyInformationCollectorModel)Run(new ProxyInformationCollector(Controller.m_tempPathData), "GetIEProxy")).m_proxyDataHelper[Ie].getProxyActivated());
+            });
+        }
+
+        [Fact]
+        public void WindowsProxyListSkipsEmptyAndUnknownEntries()
+        {
+            WithProxySeeds(() =>
+            {
+                SetIe(1, "http=proxy:8080;gopher=old:70;https=proxy:8443;", "<local>");
+                ProxyInformationData ie = ((ProxyInformationCollectorModel)Run(new ProxyInformationCollector(Controller.m_tempPathData), "GetIEProxy")).m_proxyDataHelper[Ie];
+                Assert.Equal("HTTP=proxy:8080;HTTPS=proxy:8443", Flat(ie.getProxyDictionary()));
+            });
+        }
+
+        [Fact]
+        public void FirefoxProfileOfTheInstallSectionIsRead()
+        {
+            WithProxySeeds(() =>
+            {
+                SetFirefox("type", "4");
+                string ini = Path.Combine(Firefox, "profiles.ini");
+                File.WriteAllText(ini, "[Install4F96D1932A9F858E]\nDefault=Profiles/t.default\nLocked=1\n\n" + File.ReadAllText(ini));
+                ProxyInformationData firefox = ((ProxyInformationCollectorModel)Run(new ProxyInformationCollector(Controller.m_tempPathData), "GetFirefoxProxy")).m_proxyDataHelper["Mozilla Firefox"];
+                Assert.Equal("Automatic=Automatic proxy detection", Flat(firefox.getProxyDictionary()));
             });
         }
 
