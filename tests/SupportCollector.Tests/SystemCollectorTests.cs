@@ -74,7 +74,7 @@ namespace SupportCollector.Tests
             }
             finally
             {
-                if (missing != null) Registry.CurrentUser.DeleteSubKeyTree(missing);
+                if (missing != null) Registry.CurrentUser.DeleteSubKeyTree(missing, false);
                 else using (RegistryKey key = Registry.CurrentUser.CreateSubKey(IeKey))
                 {
                     for (int i = 0; i < names.Length; i++)
