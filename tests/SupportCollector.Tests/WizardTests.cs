@@ -180,12 +180,14 @@ namespace SupportCollector.Tests
             start.EnvironmentVariables["TMPDIR"] = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SupportCollectorOemSwitch")).FullName;
             using (Process program = Process.Start(start))
             {
-                System.Threading.Tasks.Task<string> line = program.StandardOutput.ReadLineAsync();
-                bool printed = line.Wait(TimeSpan.FromSeconds(30));
+                string line = null;
+                Thread reader = new Thread(() => line = program.StandardOutput.ReadLine());
+                reader.Start();
+                bool printed = reader.Join(TimeSpan.FromSeconds(30));
                 program.Kill();
 
                 Assert.True(printed, "the wrong-command message showed instead");
-                Assert.Equal("Checking for Additional TV-OEM Version named: ACME", line.Result);
+                Assert.Equal("Checking for Additional TV-OEM Version named: ACME", line);
             }
         }
 
