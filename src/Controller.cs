@@ -39,7 +39,6 @@ namespace SupportCollector
             try {
                 m_tempPath = Path.Combine(Path.GetTempPath(), Properties.Resources.TEMPPATH);
                 m_tempPathData = Path.Combine(Path.GetTempPath(),Properties.Resources.TEMPPATH_DATA);
-                m_tempPath = Path.Combine(Path.GetTempPath(), Properties.Resources.TEMPPATH);
                 this.m_detailsPath = Path.Combine(m_tempPath, "details.html");
 
                 // A folder left by an earlier run is removed entirely before the data folder is

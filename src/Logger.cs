@@ -35,7 +35,7 @@ namespace SupportCollector
                 }
 
                 m_errorCount = 0;
-                m_errorCount = 0;
+                m_warningCount = 0;
 
                 // The static constructor runs on first use of Logger, so the start banner is
                 // written once per process.

@@ -121,8 +121,7 @@ namespace SupportCollector.Collectors
         {
             // m_appDataLogs stays empty if CollectLogFiles failed before reading the AppData
             // folder.
-            BlizzCollectorModel collectorModul = new BlizzCollectorModel(m_tvPrograms, m_appDataLogs, m_apiResults);
-            return collectorModul;
+            return new BlizzCollectorModel(m_tvPrograms, m_appDataLogs, m_apiResults);
         }
 
         private void CollectRegistryData()
@@ -201,12 +200,11 @@ namespace SupportCollector.Collectors
                             string key = GetCurrentVersion(tempSubKeys);
                             if (key != null && value.TryGetValue(key, out update))
                             {
-                                FenneToData updateValue = update;
-                                updateValue.m_InstallDir = GetNeutralInstallDir(tempSubKeys);
+                                update.m_InstallDir = GetNeutralInstallDir(tempSubKeys);
                                 // Removing and re-adding the key keeps the same object, because
                                 // the same reference is stored again.
                                 value.Remove(key);
-                                value.Add(key, updateValue);
+                                value.Add(key, update);
                             }
                             this.initBlizzData = false;
                         }
@@ -681,8 +679,7 @@ namespace SupportCollector.Collectors
 
                 }
                 else{
-                    string tmpString = m_appDataLogs[i];
-                    m_appDataLogs[i] = FindOtherImportantAppData(tmpString);
+                    m_appDataLogs[i] = FindOtherImportantAppData(m_appDataLogs[i]);
                 }
             }
             Logger.WriteInfo(String.Format("{0}: End mapping Logfiles in Appdata to Versions", this.ToString()));

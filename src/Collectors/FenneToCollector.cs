@@ -326,9 +326,8 @@ namespace SupportCollector.Collectors
                             if (remove.Count > 0)
                             {
                                 List<IReg> lastVersions = new List<IReg>();
-                                IReg copy = program;
-                                copy.m_subKeys = remove;
-                                lastVersions.Add(copy);
+                                program.m_subKeys = remove;
+                                lastVersions.Add(program);
 
                                 ReadProgramsFromRegistryData(lastVersions);
                             }
@@ -342,19 +341,18 @@ namespace SupportCollector.Collectors
                                 ReadVersionsFromRegistryData(program.m_name, program.m_subKeys);
 
                                 //get tv data from current installed tv
-                                Dictionary<string, FenneToData> dataDict = new Dictionary<string, FenneToData>();
+                                Dictionary<string, FenneToData> dataDict;
                                 if (program.m_name != null && m_tvPrograms.TryGetValue(program.m_name, out dataDict) && initTVData)
                                 {
-                                    FenneToData data = new FenneToData();
+                                    FenneToData data;
 
                                     string version = GetCurrentVersion(keys);
                                     if (version != null && dataDict.TryGetValue(version, out data))
                                     {
-                                        FenneToData newData = data;
                                         //get install dir
-                                        newData.m_InstallDir = GetNeutralInstallDir(keys);
+                                        data.m_InstallDir = GetNeutralInstallDir(keys);
                                         dataDict.Remove(version);
-                                        dataDict.Add(version, newData);
+                                        dataDict.Add(version, data);
                                     }
                                     initTVData = false;
                                 }
@@ -912,8 +910,7 @@ namespace SupportCollector.Collectors
                     continue;
                 }
                 //CRASHDUMP AND CONNECTIONS FILES
-                string dmpPath = m_appDataLogs[i];
-                m_appDataLogs[i] = FindOtherImportantAppData(dmpPath);
+                m_appDataLogs[i] = FindOtherImportantAppData(m_appDataLogs[i]);
             }
             Logger.WriteInfo(string.Format("{0}: End mapping Logfiles in Appdata to Versions", this.ToString()));
         }

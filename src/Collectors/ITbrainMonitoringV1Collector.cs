@@ -65,8 +65,7 @@ namespace SupportCollector.Collectors
 
         public override SupportCollector.CollectorReturnModels.CollectorModel GetCollectedData()
         {
-            SupportCollector.CollectorReturnModels.ITbrainMonitoringV1CollectorModel model = new SupportCollector.CollectorReturnModels.ITbrainMonitoringV1CollectorModel(m_tmpLogfiles);
-            return model;
+            return new SupportCollector.CollectorReturnModels.ITbrainMonitoringV1CollectorModel(m_tmpLogfiles);
         }
 
         //gets program file path. 32 and 64 bit do not have seperate folder

@@ -86,8 +86,7 @@ namespace SupportCollector.Collectors
 
         public override SupportCollector.CollectorReturnModels.CollectorModel GetCollectedData()
         {
-            SupportCollector.CollectorReturnModels.ITbrainMonitoringV2CollectorModel model = new SupportCollector.CollectorReturnModels.ITbrainMonitoringV2CollectorModel(m_itBrainPrograms);
-            return model;
+            return new SupportCollector.CollectorReturnModels.ITbrainMonitoringV2CollectorModel(m_itBrainPrograms);
         }
 
         private void searchLogfiles()

@@ -61,8 +61,7 @@ namespace SupportCollector.Collectors
 
         public override SupportCollector.CollectorReturnModels.CollectorModel GetCollectedData()
         {
-            SupportCollector.CollectorReturnModels.LogCollectorModel model = new SupportCollector.CollectorReturnModels.LogCollectorModel(m_tmpLogfiles);
-            return model;
+            return new SupportCollector.CollectorReturnModels.LogCollectorModel(m_tmpLogfiles);
         }
 
         private void searchLogfiles()

@@ -40,8 +40,7 @@ namespace SupportCollector.Collectors
 
         public override SupportCollector.CollectorReturnModels.CollectorModel GetCollectedData()
         {
-            SupportCollector.CollectorReturnModels.MsInfo32CollectorModel model = new SupportCollector.CollectorReturnModels.MsInfo32CollectorModel(m_tmpFilePathNFO);
-            return model;
+            return new SupportCollector.CollectorReturnModels.MsInfo32CollectorModel(m_tmpFilePathNFO);
         }
 
         public override System.Type GetType()

@@ -143,9 +143,7 @@ namespace SupportCollector.Collectors
 
         public override CollectorModel GetCollectedData()
         {
-            NetworkCollectorModel netWorkCollMod =
-                new NetworkCollectorModel(m_ipConfigPath, m_tracertPathV4, m_tracertPathV6, m_adapterData, m_hostsFilePath, m_routeTablePath, m_nslookupPath, m_ecnState);
-            return netWorkCollMod;
+            return new NetworkCollectorModel(m_ipConfigPath, m_tracertPathV4, m_tracertPathV6, m_adapterData, m_hostsFilePath, m_routeTablePath, m_nslookupPath, m_ecnState);
         }
 
         private string tcping = "tcping.exe";
@@ -157,7 +155,6 @@ namespace SupportCollector.Collectors
         private void CollectCmdNetworkData()
         {
             List<Thread> tDataThreads = new List<Thread>();
-            List<int> portlist = new List<int>();
 
             m_LoggerErrorQueue = new List<string>();
             m_LoggerInfoQueue = new List<string>();

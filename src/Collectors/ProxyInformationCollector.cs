@@ -70,8 +70,7 @@ namespace SupportCollector.Collectors
         {
             // wpadPath stays null when no WPAD script was fetched, while the two error-detection
             // paths are always set by the constructor even if the files were never written.
-            ProxyInformationCollectorModel pIM = new ProxyInformationCollectorModel(proxyDataHelper, wpadPath,m_proxyErrorDetectionIPv4Path,m_proxyErrorDetectionIPv6Path);
-            return pIM;
+            return new ProxyInformationCollectorModel(proxyDataHelper, wpadPath,m_proxyErrorDetectionIPv4Path,m_proxyErrorDetectionIPv6Path);
         }
         public override Type GetType()
         {

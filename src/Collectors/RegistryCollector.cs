@@ -54,9 +54,7 @@ namespace SupportCollector.Collectors
 
         public override CollectorModel GetCollectedData()
         {
-            RegistryCollectorModel registryModel = new RegistryCollectorModel(m_AllTVRegistryData);
-
-            return registryModel;
+            return new RegistryCollectorModel(m_AllTVRegistryData);
         }
 
         private void ReadRegistryPaths()

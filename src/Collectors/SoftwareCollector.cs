@@ -191,8 +191,7 @@ namespace SupportCollector.Collectors
 
         public override CollectorModel GetCollectedData()
         {
-            SoftwareCollectorModel bmm = new SoftwareCollectorModel(m_installedPrograms32, m_installedPrograms64);
-            return bmm;
+            return new SoftwareCollectorModel(m_installedPrograms32, m_installedPrograms64);
         }
 
         /// <summary>

@@ -56,8 +56,7 @@ namespace SupportCollector.Collectors
 
         public override CollectorModel GetCollectedData()
         {
-            SysInternalsAutoRunCollectorModel sia = new SysInternalsAutoRunCollectorModel(m_autorunsPath);
-            return sia;
+            return new SysInternalsAutoRunCollectorModel(m_autorunsPath);
         }
 
         public override Type GetType()

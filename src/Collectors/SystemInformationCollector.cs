@@ -70,8 +70,7 @@ namespace SupportCollector.Collectors
 
         public override  CollectorModel GetCollectedData()
         {
-            SystemInformationCollectorModel sim = new SystemInformationCollectorModel(m_OSInformations, m_services, m_hotfixDumpPath);
-            return sim;
+            return new SystemInformationCollectorModel(m_OSInformations, m_services, m_hotfixDumpPath);
         }
 
         public override Type GetType()
@@ -117,9 +116,7 @@ namespace SupportCollector.Collectors
                                     int offset = int.Parse(dt_split[1]);
                                     string utcOffset = (offset / 60).ToString() + (offset % 60 == 0 ? "" : ":" + (offset % 60).ToString("00"));
                                     string sign = datetime.Substring(21, 1);
-                                    DateTime dt;
-                                    dt = new DateTime();
-                                    dt = DateTime.ParseExact(dt_split[0], "yyyyMMddHHmmss.ffffff", null);
+                                    DateTime dt = DateTime.ParseExact(dt_split[0], "yyyyMMddHHmmss.ffffff", null);
                                     // The output key is "LocaleDateTime", not the search key
                                     // "LocalDateTime".
                                     m_OSInformations.Add("LocaleDateTime", dt.ToString("HH:mm:ss dd-MM-yyyy") + " (UTC" + sign + utcOffset + ")");
