@@ -391,7 +391,7 @@ namespace SupportCollector.Collectors
 
                     foreach (string programm in m_tvPrograms.Keys)
                     {
-                        string tempInstallDir = Path.Combine(envValue, programm).ToString();
+                        string tempInstallDir = Path.Combine(envValue, programm);
 
                         string desDirectory = Controller.m_tempPathData;
                         string outputVersionName = "";
@@ -429,7 +429,7 @@ namespace SupportCollector.Collectors
                                         }
                                         if (!Directory.Exists(desDirectory + programm + "_Version" + outputVersionName +"\\"+ env +"Data\\Version" + outputVersionName))
                                         {
-                                           Directory.CreateDirectory(Path.Combine(desDirectory, programm + "_Version" + outputVersionName + "\\" + env + "Data\\Version" + outputVersionName ?? ""));
+                                           Directory.CreateDirectory(Path.Combine(desDirectory, programm + "_Version" + outputVersionName + "\\" + env + "Data\\Version" + outputVersionName));
                                         }
                                         String tempdesDirectory = Path.Combine(desDirectory, programm + "_Version" + outputVersionName + "\\" + env + "Data\\Version" + outputVersionName);
                                         // An existing copy is kept. This lets TMP and WINDIR\temp
@@ -508,7 +508,7 @@ namespace SupportCollector.Collectors
                     foreach (string programm in m_tvPrograms.Keys)
                     {
                         string tempDirectory = Environment.GetEnvironmentVariable(env);
-                        string tempInstallDir = Path.Combine(tempDirectory, programm).ToString();
+                        string tempInstallDir = Path.Combine(tempDirectory, programm);
                         Logger.WriteInfo(String.Format("{0}: Start collecting logfiles in " + env + ": " + tempInstallDir, this.ToString()));
 
                         string desDirectory = Controller.m_tempPathData;

@@ -609,7 +609,7 @@ namespace SupportCollector.Collectors
 
                     foreach (string program in m_tvPrograms.Keys)
                     {
-                        string programFilesPath = Path.Combine(tempPath, program).ToString();
+                        string programFilesPath = Path.Combine(tempPath, program);
 
                         //  Client  - /SupporrtCollector/Data/Temp
                         string dataPath = Controller.m_tempPathData;
@@ -730,7 +730,7 @@ namespace SupportCollector.Collectors
                     foreach (string program in m_tvPrograms.Keys)
                     {
                         string tempPath = Environment.GetEnvironmentVariable(key);
-                        string programFilesPath = Path.Combine(tempPath, program).ToString();
+                        string programFilesPath = Path.Combine(tempPath, program);
                         Logger.WriteInfo(string.Format("{0}: Start collecting logfiles in " + key + ": " + programFilesPath, this.ToString()));
                         string dataPath = Controller.m_tempPathData;
                         if (m_currentVersion != null)

@@ -314,7 +314,7 @@ namespace SupportCollector.DataHelper
                             line = line.Remove(0, 8);
                         line = line.Trim();
 
-                        String nslookupFile = g_tmpFilePath + "\\" + dictionary.Key.ToString() + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\" + filename;
+                        String nslookupFile = g_tmpFilePath + "\\" + dictionary.Key + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\" + filename;
 
                         using (TextWriter tr = new StreamWriter(nslookupFile, true))
                         {
@@ -369,7 +369,7 @@ namespace SupportCollector.DataHelper
                         // get version of installed TV
                         String newestVersion = tvData.Value.m_version.Remove(0, 7);
                         // get install dir of latest installed fenneto
-                        bool newestDir = g_newestInstallDir.Value.ToString().ToUpper().Contains(dictionary.Key.ToString().ToUpper());
+                        bool newestDir = g_newestInstallDir.Value.ToUpper().Contains(dictionary.Key.ToUpper());
 
                         // The non-short-circuit & evaluates both checks. Contains matches digits
                         // anywhere, so a major of "1" also matches "11" or "10".
@@ -387,8 +387,8 @@ namespace SupportCollector.DataHelper
                                 GetNslookupInfoAndParse(dnsNames, dictionary, ref resultIPv4AppData, c, ref resultIPv6AppData, "LastRouterAppData.txt");
                                 if (c == 0)
                                 {
-                                    Logger.WriteInfo(String.Format("{0}: Collected " + dictionary.Key.ToString() + " " + g_newestInstallDir.Key.ToString() + " LastRouterAppData", ToString()));
-                                    g_LastRouterNslookupAppData = g_tmpFilePath + "\\" + dictionary.Key.ToString() + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\LastRouterAppData.txt";
+                                    Logger.WriteInfo(String.Format("{0}: Collected " + dictionary.Key + " " + g_newestInstallDir.Key.ToString() + " LastRouterAppData", ToString()));
+                                    g_LastRouterNslookupAppData = g_tmpFilePath + "\\" + dictionary.Key + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\LastRouterAppData.txt";
                                     tvData.Value.m_LastRouterConnectionsInAppData = g_LastRouterNslookupAppData;
                                 }
                                 c += 1;
@@ -400,8 +400,8 @@ namespace SupportCollector.DataHelper
                                 GetNslookupInfoAndParse(dnsNames, dictionary, ref resultIPv4, c, ref resultIPv6, "LastRouter.txt");
                                 if (c == 0)
                                 {
-                                    Logger.WriteInfo(String.Format("{0}: Collected " + dictionary.Key.ToString() + " " + g_newestInstallDir.Key.ToString() + " LastRouter", ToString()));
-                                    g_LastRouterNslookup = g_tmpFilePath + "\\" + dictionary.Key.ToString() + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\LastRouter.txt";
+                                    Logger.WriteInfo(String.Format("{0}: Collected " + dictionary.Key + " " + g_newestInstallDir.Key.ToString() + " LastRouter", ToString()));
+                                    g_LastRouterNslookup = g_tmpFilePath + "\\" + dictionary.Key + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\LastRouter.txt";
                                     tvData.Value.m_LastRouterConnections = g_LastRouterNslookup;
                                 }
                                 c += 1;
@@ -411,7 +411,7 @@ namespace SupportCollector.DataHelper
                             // not reported.
                             if (lastRoutersAppData.Count == 0)
                             {
-                                Logger.WriteInfo(String.Format("{0}: Nothing found for " + dictionary.Key.ToString() + " " + g_newestInstallDir.Key.ToString() + " LastRouterInfomration", ToString()));
+                                Logger.WriteInfo(String.Format("{0}: Nothing found for " + dictionary.Key + " " + g_newestInstallDir.Key.ToString() + " LastRouterInfomration", ToString()));
                             }
                         }
                     }
@@ -558,7 +558,7 @@ namespace SupportCollector.DataHelper
                         // get version of installed TV
                         String newestVersion = tvData.Value.m_version.Remove(0, 7);
                         // get install dir of latest installed fenneto
-                       bool newestDir = g_newestInstallDir.Value.ToString().ToUpper().Contains(dictionary.Key.ToString().ToUpper());
+                       bool newestDir = g_newestInstallDir.Value.ToUpper().Contains(dictionary.Key.ToUpper());
 
                        if (newestVersion.Contains(g_newestInstallDir.Key.Major.ToString()) & newestDir)
                         {
@@ -580,8 +580,8 @@ namespace SupportCollector.DataHelper
                                 GetNslookupInfoAndParse(dnsNames, dictionary, ref resultIPv4AppData, c, ref resultIPv6AppData, "LastRouterKeepAliveAppData.txt");
                                 if (c == 0)
                                 {
-                                    Logger.WriteInfo(String.Format("{0}: Collected " + dictionary.Key.ToString() + " " + g_newestInstallDir.Key.ToString() + " LastRouterKeepAliveAppData", ToString()));
-                                    g_LastRouterNslookupKeepAliveAppData = g_tmpFilePath + "\\" + dictionary.Key.ToString() + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\LastRouterKeepAliveAppData.txt";
+                                    Logger.WriteInfo(String.Format("{0}: Collected " + dictionary.Key + " " + g_newestInstallDir.Key.ToString() + " LastRouterKeepAliveAppData", ToString()));
+                                    g_LastRouterNslookupKeepAliveAppData = g_tmpFilePath + "\\" + dictionary.Key + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\LastRouterKeepAliveAppData.txt";
                                     tvData.Value.m_LastRouterConnectionsInKeepAliveAppData = g_LastRouterNslookupKeepAliveAppData;
                                 }
                             }
@@ -595,8 +595,8 @@ namespace SupportCollector.DataHelper
                                 GetNslookupInfoAndParse(dnsNames, dictionary, ref resultIPv4, c, ref resultIPv6, "LastRouterKeepAlive.txt");
                                 if (c == 0)
                                 {
-                                    Logger.WriteInfo(String.Format("{0}: Collected " + dictionary.Key.ToString() + " " + g_newestInstallDir.Key.ToString() + " LastRouterInfomrationKeepAlive", ToString()));
-                                    g_LastRouterNslookupKeepAlive = g_tmpFilePath + "\\" + dictionary.Key.ToString() + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\LastRouterKeepAlive.txt";
+                                    Logger.WriteInfo(String.Format("{0}: Collected " + dictionary.Key + " " + g_newestInstallDir.Key.ToString() + " LastRouterInfomrationKeepAlive", ToString()));
+                                    g_LastRouterNslookupKeepAlive = g_tmpFilePath + "\\" + dictionary.Key + "_Version" + g_newestInstallDir.Key.Major.ToString() + "\\LastRouterKeepAlive.txt";
                                     tvData.Value.m_LastRouterConnectionsKeepAlive = g_LastRouterNslookupKeepAlive;
                                 }
                             }
@@ -604,7 +604,7 @@ namespace SupportCollector.DataHelper
                             // Log if nothing is found
                             if (lastRouter.Count == 0)
                             {
-                                Logger.WriteInfo(String.Format("{0}: Nothing found for " + dictionary.Key.ToString() + " " + g_newestInstallDir.Key.ToString() + " LastRouterInfomration", ToString()));
+                                Logger.WriteInfo(String.Format("{0}: Nothing found for " + dictionary.Key + " " + g_newestInstallDir.Key.ToString() + " LastRouterInfomration", ToString()));
                             }
                             c += 1;
                         }
