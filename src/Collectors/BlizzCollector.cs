@@ -179,13 +179,13 @@ namespace SupportCollector.Collectors
                     {
                         // GetCurrentVersion caches its first result. Every later "Blizz" entry
                         // therefore nests under the same version key.
-                        RegKey regM_currentVersion = new RegKey(this.GetCurrentVersion(tempSubKeys), entry.m_path);
-                        regM_currentVersion.m_subKeys = tempSubKeys;
+                        RegKey currentVersionKey = new RegKey(this.GetCurrentVersion(tempSubKeys), entry.m_path);
+                        currentVersionKey.m_subKeys = tempSubKeys;
 
                         // The subkeys are replaced on the entry itself, so callers holding the
                         // registry model see the nested layout afterwards.
                         entry.m_subKeys = new List<IReg>();
-                        entry.m_subKeys.Add(regM_currentVersion);
+                        entry.m_subKeys.Add(currentVersionKey);
 
                         ReadVersionsFromRegistryData(entry.m_name, entry.m_subKeys);
 

@@ -286,11 +286,11 @@ namespace SupportCollector.Collectors
                     }
                     else
                     {
-                        FenneToData loader = new FenneToData();
-                        loader.m_version = "Version3";
-                        loader.m_tempDirectory = Path.Combine(Controller.m_tempPathData, string.Format("{0}_{1}", "Fenneto", "Version3"));
-                        loader.registryKeys.Add(program);
-                        m_tvPrograms["Fenneto"].Add("Version3", loader);
+                        FenneToData data = new FenneToData();
+                        data.m_version = "Version3";
+                        data.m_tempDirectory = Path.Combine(Controller.m_tempPathData, string.Format("{0}_{1}", "Fenneto", "Version3"));
+                        data.registryKeys.Add(program);
+                        m_tvPrograms["Fenneto"].Add("Version3", data);
                     }
                 }
                 //Programs TV 4 and higher
@@ -421,11 +421,11 @@ namespace SupportCollector.Collectors
                         }
                         else
                         {
-                            FenneToData loader = new FenneToData();
-                            loader.m_version = version.m_name;
-                            loader.m_tempDirectory = Path.Combine(Controller.m_tempPathData, string.Format("{0}_{1}", p_program, version.m_name));
-                            loader.registryKeys.Add(version);
-                            m_tvPrograms[p_program].Add(version.m_name, loader);
+                            FenneToData data = new FenneToData();
+                            data.m_version = version.m_name;
+                            data.m_tempDirectory = Path.Combine(Controller.m_tempPathData, string.Format("{0}_{1}", p_program, version.m_name));
+                            data.registryKeys.Add(version);
+                            m_tvPrograms[p_program].Add(version.m_name, data);
                         }
                     }
                 }
@@ -883,9 +883,9 @@ namespace SupportCollector.Collectors
                         }
                         else
                         {
-                            FenneToData loaderr = new FenneToData();
-                            loaderr.logFilesInAppdata.Add(m_appDataLogs[i]);
-                            m_tvPrograms["Fenneto"].Add("Outlook AddIn", loaderr);
+                            FenneToData data = new FenneToData();
+                            data.logFilesInAppdata.Add(m_appDataLogs[i]);
+                            m_tvPrograms["Fenneto"].Add("Outlook AddIn", data);
                         }
                     }
                     continue;
@@ -901,9 +901,9 @@ namespace SupportCollector.Collectors
                         }
                         else
                         {
-                            FenneToData loader = new FenneToData();
-                            loader.logFilesInAppdata.Add(m_appDataLogs[i]);
-                            m_tvPrograms["FenneTo Manager"].Add("Appdata", loader);
+                            FenneToData data = new FenneToData();
+                            data.logFilesInAppdata.Add(m_appDataLogs[i]);
+                            m_tvPrograms["FenneTo Manager"].Add("Appdata", data);
                         }
 
                     }

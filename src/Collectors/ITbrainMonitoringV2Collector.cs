@@ -93,22 +93,22 @@ namespace SupportCollector.Collectors
         {
             // A missing environment variable yields a relative path such as
             // "\Temp\ITbrain\Monitoring"; Directory.Exists simply fails for it.
-            string TempWin = Environment.GetEnvironmentVariable("WINDIR") + "\\Temp\\ITbrain\\Monitoring";
-            string Tmp = Environment.GetEnvironmentVariable("TEMP") + "\\ITbrain\\Monitoring";
-            string temp = Environment.GetEnvironmentVariable("TMP") + "\\ITbrain\\Monitoring";
+            string windowsTemp = Environment.GetEnvironmentVariable("WINDIR") + "\\Temp\\ITbrain\\Monitoring";
+            string temp = Environment.GetEnvironmentVariable("TEMP") + "\\ITbrain\\Monitoring";
+            string tmp = Environment.GetEnvironmentVariable("TMP") + "\\ITbrain\\Monitoring";
             string programFiles = Environment.GetEnvironmentVariable("ProgramFiles") + "\\ITbrain\\Monitoring";
             string programFilesx86 = Environment.GetEnvironmentVariable("ProgramFiles(x86)") + "\\ITbrain\\Monitoring";
 
             string[] searchDirectories;
             // TEMP and TMP usually match; the duplicate is dropped so files are not listed twice
             // from the same folder.
-            if (Tmp.Equals(temp))
+            if (temp.Equals(tmp))
             {
-                searchDirectories = new string[] { programFiles, programFilesx86, TempWin, Tmp };
+                searchDirectories = new string[] { programFiles, programFilesx86, windowsTemp, temp };
             }
             else
             {
-                searchDirectories = new string[] { programFiles, programFilesx86, TempWin, Tmp, temp };
+                searchDirectories = new string[] { programFiles, programFilesx86, windowsTemp, temp, tmp };
             }
             foreach (String program in m_searchProgramms)
             {
@@ -190,13 +190,13 @@ namespace SupportCollector.Collectors
                 }
                 else
                 {
-                    logFiles.ForEach(test =>
+                    logFiles.ForEach(logFile =>
                     {
-                        this.m_itBrainPrograms[program].logFiles.Add(test);
+                        this.m_itBrainPrograms[program].logFiles.Add(logFile);
                     });
-                    installLogs.ForEach(test =>
+                    installLogs.ForEach(installLog =>
                     {
-                        this.m_itBrainPrograms[program].installLogs.Add(test);
+                        this.m_itBrainPrograms[program].installLogs.Add(installLog);
                     });
                 }
             }

@@ -43,7 +43,7 @@ namespace SupportCollector.Collectors
         /// </summary>
         private OutlookAddInCollectorModel m_outlookCollectorModel;
 
-        private Dictionary<string, AddIn> m_dic;
+        private Dictionary<string, AddIn> m_addIns;
 
         private RegistryCollector m_reg;
 
@@ -101,7 +101,7 @@ namespace SupportCollector.Collectors
                 m_reg.StartCollecting();
                 generateAddInList();
 
-                m_outlookCollectorModel = new OutlookAddInCollectorModel(m_dic);
+                m_outlookCollectorModel = new OutlookAddInCollectorModel(m_addIns);
 
                 // Flags are set only when more than one matching add-in was counted; a single
                 // match leaves them false.
@@ -128,13 +128,13 @@ namespace SupportCollector.Collectors
         {
             // Entries are keyed by registry key name; the same name found under several roots is
             // merged into one AddIn, and later values overwrite earlier ones.
-            m_dic = new Dictionary<string, AddIn>();
-            List<IReg> Hkcu = ((RegistryCollectorModel)m_reg.GetCollectedData()).m_AllTVRegistryData;
-            foreach (IReg data in Hkcu)
+            m_addIns = new Dictionary<string, AddIn>();
+            List<IReg> registryData = ((RegistryCollectorModel)m_reg.GetCollectedData()).m_AllTVRegistryData;
+            foreach (IReg data in registryData)
             {
-                foreach (IReg subkeys in data.m_subKeys)
+                foreach (IReg addInKey in data.m_subKeys)
                 {
-                    addEntry(subkeys);
+                    addEntry(addInKey);
                 }
             }
         }
@@ -156,7 +156,7 @@ namespace SupportCollector.Collectors
 
 
             AddIn addIn;
-            if (!m_dic.TryGetValue(entry.m_name, out addIn))
+            if (!m_addIns.TryGetValue(entry.m_name, out addIn))
             {
                 addIn = new AddIn();
                 addIn.Name = entry.m_name;
@@ -165,7 +165,7 @@ namespace SupportCollector.Collectors
                 addIn.Status = "";
                 addIn.IsFenneTo = false;
                 addIn.IsBlizz = false;
-                m_dic.Add(addIn.Name, addIn);
+                m_addIns.Add(addIn.Name, addIn);
             }
             // For every subkey
             foreach (IReg subKey in entry.m_subKeys)

@@ -172,17 +172,17 @@ namespace SupportCollector.Collectors
             }
 
             Logger.WriteWarn(this.ToString() + ":: Proxy enabled");
-            var proxyOverrideValue = "";
+            var proxySetting = "";
             ie_proxy_data.setProxyActivated(true);
 
             var pValue = ie_key.GetValue("ProxyOverride");
             if (pValue != null)
             {
                 Logger.WriteWarn(this.ToString() + ":: Proxy Override");
-                proxyOverrideValue = pValue.ToString();
+                proxySetting = pValue.ToString();
                 // ProxyOverride is a semicolon list; "<local>" becomes a flag rather than an
                 // entry, so "<local>;*.corp" yields the flag plus one entry "*.corp".
-                var split = proxyOverrideValue.Split(new[] { ';' });
+                var split = proxySetting.Split(new[] { ';' });
 
                 for (int i = 0; i < split.Length; i++)
                 {
@@ -201,19 +201,19 @@ namespace SupportCollector.Collectors
             if (pValue != null)
             {
                 Logger.WriteWarn(this.ToString() + ":: Proxy server");
-                proxyOverrideValue = pValue.ToString();
+                proxySetting = pValue.ToString();
 
                 //Check if proxy is the same for all protocols
-                if (!proxyOverrideValue.Contains("="))
+                if (!proxySetting.Contains("="))
                 {
                     Logger.WriteWarn(this.ToString() + ":: Proxy does not contain =");
                     ie_proxy_data.setHttpGlobal(true);
-                    ie_proxy_Dictionary.Add("Global Proxy", proxyOverrideValue);
+                    ie_proxy_Dictionary.Add("Global Proxy", proxySetting);
                 }
                 else
                 {
                     //Loop trough all proxies
-                    var split = proxyOverrideValue.Split(new[] { ';' });
+                    var split = proxySetting.Split(new[] { ';' });
                     for (int i = 0; i < split.Length; i++)
                     {
                         String protocol = null;
@@ -392,12 +392,12 @@ namespace SupportCollector.Collectors
 
                     if (protocol != null)
                     {
-                        var openviewBracket = line.IndexOf("(");
-                        var closeviewBracket = line.IndexOf(")");
+                        var openBracket = line.IndexOf("(");
+                        var closeBracket = line.IndexOf(")");
 
-                        var noChars = closeviewBracket - openviewBracket - 1;
+                        var noChars = closeBracket - openBracket - 1;
 
-                        var proxy = line.Substring(openviewBracket + 1, noChars).Split(new[] { ',' })[1].Replace("\"", "").Trim();
+                        var proxy = line.Substring(openBracket + 1, noChars).Split(new[] { ',' })[1].Replace("\"", "").Trim();
                         var port = Regex.Match(prefjsContent[i+1], @"\d+").Value;
 
                         // With a shared proxy only the first host found is reported, as "Global",

@@ -74,11 +74,11 @@ namespace SupportCollector.Collectors
                                 {
                                     continue;
                                 }
-                                Object value = key.GetValue("DisplayName");
-                                Object val = key.GetValue("DisplayVersion");
+                                Object displayName = key.GetValue("DisplayName");
+                                Object displayVersion = key.GetValue("DisplayVersion");
                                 // The cast throws if DisplayName is stored as a non-string type;
                                 // the per-key catch logs it and moves on to the next subkey.
-                                String name = (String)value;
+                                String name = (String)displayName;
                                 // Entries without DisplayName fall back to QuitDisplayName; if
                                 // both are missing the entry is skipped entirely.
                                 if (name == null)
@@ -86,7 +86,7 @@ namespace SupportCollector.Collectors
                                     name = (String)key.GetValue("QuitDisplayName");
                                 }
                                 key.Close();
-                                String version = (String)val;
+                                String version = (String)displayVersion;
                                 // A missing DisplayVersion becomes "-" so every stored entry has a
                                 // non-null version for the text file.
                                 if (version == null)
@@ -137,17 +137,17 @@ namespace SupportCollector.Collectors
                                 {
                                     continue;
                                 }
-                                Object value = key.GetValue("DisplayName");
-                                Object val = key.GetValue("DisplayVersion");
+                                Object displayName = key.GetValue("DisplayName");
+                                Object displayVersion = key.GetValue("DisplayVersion");
                                 // Same rules as the 32-bit pass: name falls back to
                                 // QuitDisplayName, version to "-", nameless entries are skipped.
-                                String name = (String)value;
+                                String name = (String)displayName;
                                 if (name == null)
                                 {
                                     name = (String)key.GetValue("QuitDisplayName");
                                 }
                                 key.Close();
-                                String version = (String)val;
+                                String version = (String)displayVersion;
                                 if (version == null)
                                 {
                                     version = "-";

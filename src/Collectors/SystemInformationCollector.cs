@@ -158,32 +158,32 @@ namespace SupportCollector.Collectors
                 {
                     Logger.WriteInfo(String.Format("{0}: collect Services", this.ToString()));
 
-                    ManagementObjectSearcher wqlOS =
+                    ManagementObjectSearcher wqlServices =
                             new ManagementObjectSearcher("root\\CIMV2",
                             "SELECT * FROM Win32_Service");
 
-                    foreach (ManagementObject os in wqlOS.Get())
+                    foreach (ManagementObject service in wqlServices.Get())
                     {
-                        ServiceObj temp = new ServiceObj();
-                        temp.name = os["Name"].ToString();
-                        temp.caption = os["Caption"].ToString();
-                        temp.startUpMode = os["StartMode"].ToString();
+                        ServiceObj serviceObj = new ServiceObj();
+                        serviceObj.name = service["Name"].ToString();
+                        serviceObj.caption = service["Caption"].ToString();
+                        serviceObj.startUpMode = service["StartMode"].ToString();
 
                         // Started is compared to "True" as text, so any other value counts as not
                         // started.
-                        bool started = bool.TrueString.Equals(os["Started"].ToString());
+                        bool started = bool.TrueString.Equals(service["Started"].ToString());
                         bool warning = false;
                         if (started)
                         {
-                            temp.isStarted = "Started";
+                            serviceObj.isStarted = "Started";
                         }
                         else
                         {
-                            temp.isStarted = "Not started";
+                            serviceObj.isStarted = "Not started";
                         }
                         foreach (KeyValuePair<string, string> entry in m_ServiceWarning) //for all entries in the warning map
                         {
-                            if (temp.startUpMode == entry.Value && temp.name == entry.Key) //check if entry is in the service-object
+                            if (serviceObj.startUpMode == entry.Value && serviceObj.name == entry.Key) //check if entry is in the service-object
                             {
                                 m_services.warn++; // is so it is an warning and has to been marked
                                 warning = true;
@@ -191,7 +191,7 @@ namespace SupportCollector.Collectors
                         }
                         // Each service object is a new key, so Add never collides even for
                         // services with equal names.
-                        m_services.service.Add(temp, warning);
+                        m_services.service.Add(serviceObj, warning);
                     }
                 }
                 catch (Exception ex)

@@ -60,10 +60,10 @@ namespace SupportCollector.DataHelper
 
                 if (!m_programs[m_toProgram].ContainsKey(m_toVersion))
                 {
-                    FenneToData loader = new FenneToData();
-                    loader.m_version = m_toVersion;
-                    loader.m_tempDirectory = Path.Combine(Controller.m_tempPathData, string.Format("{0}_{1}", m_toProgram, m_toVersion));
-                    m_programs[m_toProgram].Add(m_toVersion, loader);
+                    FenneToData data = new FenneToData();
+                    data.m_version = m_toVersion;
+                    data.m_tempDirectory = Path.Combine(Controller.m_tempPathData, string.Format("{0}_{1}", m_toProgram, m_toVersion));
+                    m_programs[m_toProgram].Add(m_toVersion, data);
                 }
                 m_programs[m_toProgram][m_toVersion].logFiles.Add(m_destPath);
 

@@ -63,18 +63,18 @@ namespace SupportCollector.DataHelper {
       /// it must already be in export format.
       /// </summary>
       private string FormatValueType( IReg p_regValue ) {
-         string t_type = "";
+         string t_line = "";
          if ( p_regValue.m_type == RegKeyType.REG_DWORD ) {
-            t_type = string.Format( "\"{0}\"={1}:{2}", p_regValue.m_name, "dword", p_regValue.m_value );
+            t_line = string.Format( "\"{0}\"={1}:{2}", p_regValue.m_name, "dword", p_regValue.m_value );
          } else if ( p_regValue.m_type == RegKeyType.REG_BINARY ) {
-            t_type = string.Format( "\"{0}\"={1}:{2}", p_regValue.m_name, "hex", p_regValue.m_value );
+            t_line = string.Format( "\"{0}\"={1}:{2}", p_regValue.m_name, "hex", p_regValue.m_value );
          } else if ( p_regValue.m_type == RegKeyType.REG_SZ ) {
-            t_type = string.Format( "\"{0}\"=\"{1}\"", p_regValue.m_name, p_regValue.m_value.Replace( "\\", "\\\\" ).Replace( "\"", "\\\"" ) );
+            t_line = string.Format( "\"{0}\"=\"{1}\"", p_regValue.m_name, p_regValue.m_value.Replace( "\\", "\\\\" ).Replace( "\"", "\\\"" ) );
          } else if ( p_regValue.m_type == RegKeyType.REG_MULTI_SZ ) {
-            t_type = string.Format( "\"{0}\"={1}:{2}", p_regValue.m_name, "hex(7)", p_regValue.m_value );
+            t_line = string.Format( "\"{0}\"={1}:{2}", p_regValue.m_name, "hex(7)", p_regValue.m_value );
          }
 
-         return t_type;
+         return t_line;
       }
    }
 }

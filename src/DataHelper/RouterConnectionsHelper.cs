@@ -440,16 +440,16 @@ namespace SupportCollector.DataHelper
             {
                 if ((ipAddress != null) && (ipAddress != ""))
                 {
-                    Thread ff = new Thread(() => {
+                    Thread workerThread = new Thread(() => {
                         SaveToLogFile(TracertToRouter(ipAddress, ipVersion));
                         if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tcping)))
                         {
                             SaveToLogFile(PingToRouter(ipAddress, ipVersion));
                         }
                     });
-                    workerThreads.Add(ff);
-                    ff.IsBackground = true;
-                    ff.Start();
+                    workerThreads.Add(workerThread);
+                    workerThread.IsBackground = true;
+                    workerThread.Start();
                 }
             }
         }

@@ -202,9 +202,9 @@ namespace SupportCollector.Wizzard.Pages
             progressBar1.Visible = true;
             listBox1.Items.Clear();
             // UpdateNavigation runs before navigation is disabled for the whole run.
-            WizardHost m = (WizardHost)this.ParentForm;
-            m.UpdateNavigation();
-            m.NavigationEnabled = false;
+            WizardHost host = (WizardHost)this.ParentForm;
+            host.UpdateNavigation();
+            host.NavigationEnabled = false;
             m_bgWorker.RunWorkerAsync();
         }
 
@@ -312,11 +312,11 @@ namespace SupportCollector.Wizzard.Pages
                 btn_stop.Visible = false;
                 btn_start.Enabled = true;
                 progressBar1.Visible = false;
-                WizardHost m = (WizardHost)this.ParentForm;
+                WizardHost host = (WizardHost)this.ParentForm;
                 // Navigation is enabled before UpdateNavigation so the buttons reflect the new
                 // page state.
-                m.NavigationEnabled = true;
-                m.UpdateNavigation();
+                host.NavigationEnabled = true;
+                host.UpdateNavigation();
             }
         }
 
