@@ -133,65 +133,53 @@ namespace SupportCollector
             {
                 // IsWinMTRAvailable is checked again for each collector that takes it, so all of
                 // them see the file state at creation time.
-                Collectors.FenneToCollector m_fenneToCollector = new FenneToCollector(IsWinMTRAvailable(), m_additionalTvVersionName, Controller.m_tempPathData);
-                m_collectors.Add(m_fenneToCollector);
+                m_collectors.Add(new FenneToCollector(IsWinMTRAvailable(), m_additionalTvVersionName, Controller.m_tempPathData));
             }
             if (activeCollectors.Get("chk_blizz"))
             {
                 // Unlike FenneToCollector, this one gets null instead of the additional version
                 // name.
-                Collectors.BlizzCollector m_blizzCollector = new BlizzCollector(IsWinMTRAvailable(), null, Controller.m_tempPathData);
-                m_collectors.Add(m_blizzCollector);
+                m_collectors.Add(new BlizzCollector(IsWinMTRAvailable(), null, Controller.m_tempPathData));
             }
             if (activeCollectors.Get("chk_itMonitoring"))
             {
                 // One checkbox enables both the V1 and the V2 monitoring collectors.
-                Collectors.ITbrainMonitoringV1Collector m_iTbrainMonitoringV1Collector = new ITbrainMonitoringV1Collector();
-                Collectors.ITbrainMonitoringV2Collector m_iTbrainMonitoringV2Collector = new ITbrainMonitoringV2Collector();
-                m_collectors.Add(m_iTbrainMonitoringV1Collector);
-                m_collectors.Add(m_iTbrainMonitoringV2Collector);
+                m_collectors.Add(new ITbrainMonitoringV1Collector());
+                m_collectors.Add(new ITbrainMonitoringV2Collector());
             }
             if (activeCollectors.Get("chk_itBackup"))
             {
-                Collectors.ITbrainBackupCollector m_iTbrainBackupCollector = new ITbrainBackupCollector();
-                m_collectors.Add(m_iTbrainBackupCollector);
+                m_collectors.Add(new ITbrainBackupCollector());
             }
             if (activeCollectors.Get("chk_itAntiMalware"))
             {
-                Collectors.ITbrainAntiMalwareCollector m_iTbrainAntiMalwareCollector = new ITbrainAntiMalwareCollector();
-                m_collectors.Add(m_iTbrainAntiMalwareCollector);
+                m_collectors.Add(new ITbrainAntiMalwareCollector());
             }
             if (activeCollectors.Get("chk_msInfo"))
             {
-                Collectors.MsInfo32Collector m_msInfo32Collector = new MsInfo32Collector(Controller.m_tempPathData);
-                m_collectors.Add(m_msInfo32Collector);
+                m_collectors.Add(new MsInfo32Collector(Controller.m_tempPathData));
             }
             if (activeCollectors.Get("chk_sys"))
             {
-                Collectors.SystemInformationCollector m_systemInformationCollector = new SystemInformationCollector(Controller.m_tempPathData);
-                m_collectors.Add(m_systemInformationCollector);
+                m_collectors.Add(new SystemInformationCollector(Controller.m_tempPathData));
             }
             if (activeCollectors.Get("chk_net"))
             {
-                Collectors.NetworkCollector m_networkCollector = new NetworkCollector(IsWinMTRAvailable(), Controller.m_tempPathData);
-                m_collectors.Add(m_networkCollector);
+                m_collectors.Add(new NetworkCollector(IsWinMTRAvailable(), Controller.m_tempPathData));
             }
             if (activeCollectors.Get("chk_proxy"))
             {
-                Collectors.ProxyInformationCollector m_proxyInformationCollector = new ProxyInformationCollector(Controller.m_tempPathData);
-                m_collectors.Add(m_proxyInformationCollector);
+                m_collectors.Add(new ProxyInformationCollector(Controller.m_tempPathData));
             }
             if (activeCollectors.Get("chk_software"))
             {
-                Collectors.SoftwareCollector m_softwareCollector = new SoftwareCollector(Controller.m_tempPathData);
-                m_collectors.Add(m_softwareCollector);
+                m_collectors.Add(new SoftwareCollector(Controller.m_tempPathData));
             }
             // Even when selected, this collector is skipped silently unless autoruns.exe or
             // SysInternalsSuite.zip sits in the application base directory.
             if (activeCollectors.Get("chk_sysInternal") && IsAutorunsAvailable())
             {
-                Collectors.SysInternalsAutoRunCollector m_sysInternalAutoRunCollector = new SysInternalsAutoRunCollector(Controller.m_tempPathData);
-                m_collectors.Add(m_sysInternalAutoRunCollector);
+                m_collectors.Add(new SysInternalsAutoRunCollector(Controller.m_tempPathData));
             }
         }
 
