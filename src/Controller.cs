@@ -313,7 +313,7 @@ namespace SupportCollector
             foreach (FileInfo file in di.GetFiles())
             {
                 // The name comparison is case-sensitive.
-                if ( ! file.Name.Equals("BelmeBex.log") )
+                if ( ! file.Name.Equals(Properties.Resources.LOGFILENAME) )
                 {
                     if ( file.Name.Equals("Autoruns.arn") ) // kill any opened autoruns process before deleting the temporary arn file
                     {

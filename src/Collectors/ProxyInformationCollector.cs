@@ -139,7 +139,7 @@ namespace SupportCollector.Collectors
             if (fetchedWpad.Count > 0)
             {
                 // Must name the same file that CreateFile writes from m_filePath and m_fileName.
-                wpadPath = m_filePath + "\\" + "wpad.txt";
+                wpadPath = m_filePath + "\\" + m_fileName;
                 TextFileCreator textcreater = new TextFileCreator();
                 textcreater.CreateFile(m_filePath, m_fileName, fetchedWpad);
             }

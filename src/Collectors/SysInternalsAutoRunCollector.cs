@@ -98,7 +98,7 @@ namespace SupportCollector.Collectors
                 // -accepteula suppresses the licence dialog, which would otherwise block a hidden
                 // process waiting for input; the output path is quoted so spaces in the temp path
                 // survive.
-                p.StartInfo.Arguments = "-accepteula  -a \"" + autoRunDumpLocation + @"\Autoruns.arn" + "\"";
+                p.StartInfo.Arguments = "-accepteula  -a \"" + autoRunDumpLocation + "\\" + m_autorunsName + "\"";
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
                 // Standard output is redirected and drained in the background, so a process
